@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Pritenex.Internal
+{
+    /// <summary>
+    /// Request for billing history, ordered on the wire by the explicit Order values below.
+    /// </summary>
+    [DataContract]
+    class GetBillingHistoryRequest : AuthenticatedRequest
+    {
+        [IgnoreDataMember]
+        public DateTime? SinceDate
+        {
+            get { return (DateTime?)_sinceDate; }
+            set { _sinceDate = (LaxDate?)value; }
+        }
+
+        [IgnoreDataMember]
+        public DateTime? ToDate
+        {
+            get { return (DateTime?)_toDate; }
+            set { _toDate = (LaxDate?)value; }
+        }
+
+        /// <summary>
+        /// Order fixes the member sequence sinceDate, toDate, maxCount, anyStatus; changing these
+        /// numbers changes the serialized layout.
+        /// </summary>
+        [DataMember(Name = "sinceDate", Order = 0)]
+        private long? SinceDateSerializable
+        {
+            // Shares _sinceDate with SinceDate, so a null date stays null on the wire.
+            get { return (long?)_sinceDate; }
+            set { _sinceDate = (LaxDate?)value; }
+        }
+
+        [DataMember(Name = "toDate", Order = 1)]
+        private long? ToDateSerializable
+        {
+            get { return (long?)_toDate; }
+            set { _toDate = (LaxDate?)value; }
+        }
+
+        [DataMember(Name = "maxCount", Order = 2)]
+        public int? MaxCount { get; set; }
+
+        [DataMember(Name = "anyStatus", Order = 3)]
+        public bool? AnyStatus { get; set; }
+
+        private LaxDate? _sinceDate;
+        private LaxDate? _toDate;
+    }
+}

@@ -1,0 +1,34 @@
+using Pritenex.Internal;
+using System;
+using System.Collections.Generic;
+
+namespace Pritenex
+{
+    public interface IContactPhone
+    {
+        string Usage { get; }
+        string Number { get; }
+    }
+
+    /// <summary>
+    /// A contact entry; Phone uses the concrete ContactPhone type rather than IContactPhone.
+    /// </summary>
+    public interface IContact
+    {
+        long Id { get; }
+        string FirstName { get; }
+        string LastName { get; }
+        string Type { get; }
+        string Email { get; }
+        string Organization { get; }
+        IList<ContactPhone> Phone { get; }
+    }
+
+    /// <summary>
+    /// Contacts for the account's second line.
+    /// </summary>
+    public interface IContacts
+    {
+        IList<IContact> Line2Contacts { get; }
+    }
+}

@@ -1,0 +1,76 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+
+/// <summary>
+/// P/Invoke declarations for the C runtime heap and the winmm wave device functions; every entry
+/// point returns an MMRESULT where zero means success.
+/// </summary>
+internal class  Module1
+{
+    /// <summary>
+    /// Releases a block from malloc in the same C runtime; a pointer from any other allocator must
+    /// not be passed here.
+    /// </summary>
+    [DllImport("msvcrt.dll", EntryPoint = "free", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void free(void* p0);
+
+    /// <summary>
+    /// Returns null when the allocation fails, so callers must check before writing through the
+    /// pointer.
+    /// </summary>
+    [DllImport("msvcrt.dll", EntryPoint = "malloc", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* malloc(uint p0);
+
+    /// <summary>
+    /// The first argument may be a device index cast to a handle, which lets driver messages be
+    /// sent without opening the device.
+    /// </summary>
+    [DllImport("winmm.dll", EntryPoint = "waveInMessage", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint waveInMessage(HWAVEIN__* p0, uint p1, uint p2, uint p3);
+
+    /// <summary>
+    /// The last argument is the size of the caps structure in bytes, so a mismatched struct layout
+    /// gets a failed or partly filled result.
+    /// </summary>
+    [DllImport("winmm.dll", EntryPoint = "waveInGetDevCapsW", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint waveInGetDevCapsW(uint p0, tagWAVEINCAPSW* p1, uint p2);
+
+    /// <summary>
+    /// Valid input device indexes run from zero to this count minus one; zero means no input
+    /// devices.
+    /// </summary>
+    [DllImport("winmm.dll", EntryPoint = "waveInGetNumDevs", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint waveInGetNumDevs();
+
+    /// <summary>
+    /// Same index-as-handle convention as waveInMessage, but for playback devices.
+    /// </summary>
+    [DllImport("winmm.dll", EntryPoint = "waveOutMessage", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint waveOutMessage(HWAVEOUT__* p0, uint p1, uint p2, uint p3);
+
+    [DllImport("winmm.dll", EntryPoint = "waveOutGetDevCapsW", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint waveOutGetDevCapsW(uint p0, tagWAVEOUTCAPSW* p1, uint p2);
+
+    /// <summary>
+    /// Valid output device indexes run from zero to this count minus one.
+    /// </summary>
+    [DllImport("winmm.dll", EntryPoint = "waveOutGetNumDevs", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint waveOutGetNumDevs();
+}
