@@ -21,4 +21,11 @@ namespace Pritenex
         /// </summary>
         decimal? Cost { get; }
     }
+
+    /// <summary>
+    /// A page of call records.
+    /// </summary>
+    public interface ICallRecords : IRecordList<ICallRecord>
+    {
+    }
 }

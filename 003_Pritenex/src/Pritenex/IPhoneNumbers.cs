@@ -8,5 +8,6 @@ namespace Pritenex
     public interface IPhoneNumbers
     {
         IEnumerable<string> Line2Numbers { get; }
+        IEnumerable<string> Numbers { get; }
     }
 }

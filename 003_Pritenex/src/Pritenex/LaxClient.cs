@@ -280,7 +280,7 @@ namespace Pritenex
 		/// <summary>
 		/// The access token sent with authenticated calls.
 		/// </summary>
-		private static string _accessToken { get; set; }
+		private string _accessToken;
 
 		/// <summary>
 		/// The currently logged in (primary) number.
@@ -321,9 +321,7 @@ namespace Pritenex
 		{
 			_apiKey = apiKey;
 			_apiVersion = DefaultApiVersion;
-			// The access token is static, so every LaxClient in the process shares it.
-			// Constructing any new client clears the session that other instances are using, and
-			// IsLoggedIn then returns false for all of them.
+			// Each client starts without a session of its own; other clients keep theirs.
 			_accessToken = null;
 		}
 
@@ -361,10 +359,9 @@ namespace Pritenex
 			// including errors, still throws here.
 			switch (response.LaxResponseCode)
 			{
-				case LaxResponseCode.Ok:
-				case LaxResponseCode.DeviceUpdateRecommended:
-				case LaxResponseCode.ClientUpdateRecommended:
-				case LaxResponseCode.ClientUpdateRequired:
+				case LaxResponseCode.Success:
+				case LaxResponseCode.OptionalUpdate:
+				case LaxResponseCode.MandatoryUpdate:
 					// We only need to throw an exception when there is *no* version information.
 					break;
 				default:
@@ -1353,7 +1350,7 @@ namespace Pritenex
 			// Only a code other than Ok throws here. Callers that pass skipSuccessCheck get every
 			// response back and must judge the code themselves, as CheckVersion and SendMessage
 			// do.
-			if (!skipSuccessCheck && response.Code != (int) LaxResponseCode.Ok)
+			if (!skipSuccessCheck && response.Code != (int) LaxResponseCode.Success)
 			{
 				// When the raw numeric code and the typed LaxResponseCode differ, the raw number
 				// is logged, so a code the enum does not map is still visible in the trace. When

@@ -11,7 +11,7 @@ namespace Pritenex
     }
 
     /// <summary>
-    /// A contact entry; Phone uses the concrete ContactPhone type rather than IContactPhone.
+    /// A contact entry; Phone lists its numbers as IContactPhone.
     /// </summary>
     public interface IContact
     {
@@ -21,7 +21,7 @@ namespace Pritenex
         string Type { get; }
         string Email { get; }
         string Organization { get; }
-        IList<ContactPhone> Phone { get; }
+        IList<IContactPhone> Phone { get; }
     }
 
     /// <summary>

@@ -37,4 +37,18 @@ namespace Pritenex
         string Url { get; }
         bool InNetwork { get; }
     }
+
+    /// <summary>
+    /// A page of text messages.
+    /// </summary>
+    public interface IMessageRecords : IRecordList<IShortMessage>
+    {
+    }
+
+    /// <summary>
+    /// A page of voicemail records.
+    /// </summary>
+    public interface IVoicemailRecords : IRecordList<IVoicemailRecord>
+    {
+    }
 }

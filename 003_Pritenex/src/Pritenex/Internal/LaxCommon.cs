@@ -288,15 +288,14 @@ namespace Pritenex.Internal
 
         public static long DateTimeToLaxDate(DateTime value)
         {
-            // The fraction of a millisecond is truncated. An Unspecified or Local value is
-            // subtracted as is, without conversion to UTC.
-            return (long)value.Subtract(_epoch).TotalMilliseconds;
+            // The fraction of a millisecond is truncated. A Local or Unspecified value is converted
+            // to UTC first, so a date read back from LaxDateToDateTime gives the same number.
+            return (long)value.ToUniversalTime().Subtract(_epoch).TotalMilliseconds;
         }
 
         public static DateTime LaxDateToDateTime(long value)
         {
-            // The result is local time, so converting it back without UTC conversion can shift by
-            // the local offset.
+            // The result is local time; DateTimeToLaxDate converts it back to UTC.
             return _epoch.AddMilliseconds(value).ToLocalTime();
         }
 
