@@ -156,7 +156,7 @@ namespace Tests
             Assert.Equal(new[] { "5550101", "5550102" }, lax.Line2Numbers);
             Assert.Equal(lax.Line2Numbers, lax.Numbers);
 
-            Assert.Equal(3, client.GetContacts().Line2Contacts.Count);
+            Assert.Equal(4, client.GetContacts().Line2Contacts.Count);
             Assert.Equal(501, client.GetContacts(ContactSearch.Type.Friend).Line2Contacts.Single().Id);
             Assert.Equal(502, client.GetContacts(search: "babbage").Line2Contacts.Single().Id);
             Assert.Empty(client.GetContacts(search: "bab").Line2Contacts);

@@ -286,9 +286,9 @@ namespace Pritenex
                 if (_state != State.Busy) return; // abort if shutting down
                 failures = ++_failureCount; // increment failure count
                 // The duplicate flag is set only when both exceptions are non-null and their
-                // ToString() texts differ. A duplicate is reported without reaching the
-                // MaxFailures check below.
-                if (_lastException != null && ex != null && _lastException.ToString() != ex.ToString())
+                // ToString() texts are the same, i.e. the last failure happened again. A duplicate
+                // is reported without reaching the MaxFailures check below.
+                if (_lastException != null && ex != null && _lastException.ToString() == ex.ToString())
                     duplicate = true; // check for duplicate failure
                 _lastException = ex; // replace the older failure
             }

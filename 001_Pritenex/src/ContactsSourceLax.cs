@@ -121,7 +121,7 @@ namespace Pritenex
                 // reported stays.
                 if (_settings.LaxClient != null)
                 {
-                    IContacts laxContacts = _settings.LaxClient.GetContacts(ContactSearch.Type.Any, null, ContactSearch.Mode.StartsWith);
+                    IContacts laxContacts = _settings.LaxClient.GetContacts(ContactSearch.Type.All, null, ContactSearch.Mode.Partial);
 
                     var contacts = new List<IContactOutput>();
                     foreach (var laxContact in laxContacts.Line2Contacts)
