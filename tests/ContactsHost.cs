@@ -3,16 +3,18 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading;
 using Google.GData.Client;
 using Pritenex;
+using Pritenex.Models;
 
 namespace Tests
 {
     /// <summary>
-    /// The host's side of the contacts sources: it records every contact output and every call
-    /// the sources make, so that tests can wait for them in order.
+    /// The host's side of the contacts sources and the Google sign-in: it records every contact
+    /// output and every call the sources make, so that tests can wait for them in order.
     /// </summary>
-    public sealed class ContactsHost : IContactsHandler, IContactsSettingsLax, IContactsSettingsGoogle
+    public sealed class ContactsHost : IContactsHandler, IContactsSettingsLax, IContactsSettingsGoogle, IGoogleAuthHandler
     {
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
 
@@ -25,6 +27,23 @@ namespace Tests
 
         public bool IsNetworkAvailable => true;
         public string ImageCacheDirectory { get; } = Directory.CreateTempSubdirectory("contacts-").FullName;
+
+        public SynchronizationContext Dispatcher { get; } = new SynchronizationContext();
+        public GoogleContactsTokenData TokenData { get; set; } = new GoogleContactsTokenData();
+        public Func<Uri, Uri> SignInPage { get; set; }
+
+        public GoogleContactsTokenData GetContactsTokenData() => TokenData;
+
+        public void SaveGoogleContactsTokenData(GoogleContactsTokenData tokenData) => TokenData = tokenData;
+
+        public void RefreshContactsAccessToken(string refreshToken)
+        {
+            var (accessToken, expiration) = LaxClient.RefreshGoogleContactsAccessToken(refreshToken);
+            OAuth2Params.AccessToken = accessToken;
+            OAuth2Params.TokenExpiry = DateTime.Now.AddSeconds(expiration);
+        }
+
+        public Uri ShowSignInPage(Uri authorizationUri) => SignInPage(authorizationUri);
 
         public IContactOutput NewContact(IContactsSource source) => new ContactOutput();
 

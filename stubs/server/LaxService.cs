@@ -566,14 +566,23 @@ namespace StandIn
 
         #region Google tokens
 
+        /// <summary>
+        /// Exchanges a code of Google's sign-in stand-in (GoogleSignIn.cs) for tokens.
+        /// </summary>
         private static JsonObject ExchangeGoogleCodeForToken(Call call)
         {
-            throw new LaxError(LaxResponseCode.InvalidValueForPost, "Unknown authorization code.");
+            var tokens = GoogleSignIn.Exchange(call.State, call.Str("authorizationCode"), call.Str("codeVerifier"), call.Str("redirectUri"))
+                ?? throw new LaxError(LaxResponseCode.InvalidValueForPost, "Unknown authorization code.");
+            tokens["code"] = (int)LaxResponseCode.Success;
+            return tokens;
         }
 
         private static JsonObject RefreshGoogleToken(Call call)
         {
-            throw new LaxError(LaxResponseCode.InvalidValueForPost, "Unknown refresh token.");
+            var tokens = GoogleSignIn.Refresh(call.State, call.Str("refreshToken"))
+                ?? throw new LaxError(LaxResponseCode.InvalidValueForPost, "Unknown refresh token.");
+            tokens["code"] = (int)LaxResponseCode.Success;
+            return tokens;
         }
 
         private static JsonObject GetGoogleRefreshToken(Call call)

@@ -1,5 +1,6 @@
 // Stand-in server for the outside services that the libraries talk to: the Lax web service
-// (LaxService.cs). It binds to 127.0.0.1 and keeps its state in memory, loaded at start from one
+// (LaxService.cs), Google's sign-in (GoogleSignIn.cs) and Google's People API (PeopleApi.cs),
+// sharing one state. It binds to 127.0.0.1 and keeps its state in memory, loaded at start from one
 // data file: data.json beside the program, or the file given with --data <path>.
 using System;
 using System.IO;
@@ -24,8 +25,13 @@ namespace StandIn
             string data = builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json");
             var state = StandInState.Load(data);
             builder.Services.AddSingleton(state);
+            // Google's client library sends its bodies gzipped.
+            builder.Services.AddRequestDecompression();
             var app = builder.Build();
+            app.UseRequestDecompression();
             LaxService.Map(app, state);
+            GoogleSignIn.Map(app, state);
+            PeopleApi.Map(app, state);
             return app;
         }
 

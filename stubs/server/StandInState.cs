@@ -31,6 +31,16 @@ namespace StandIn
             public HashSet<string> Numbers { get; set; }
         }
 
+        /// <summary>
+        /// A one-time code of Google's sign-in, with what it was issued for.
+        /// </summary>
+        public sealed class AuthorizationCode
+        {
+            public string ClientId { get; set; }
+            public string RedirectUri { get; set; }
+            public string CodeChallenge { get; set; }
+        }
+
         private long _lastId = 1000000;
 
         private StandInState(JsonObject data)
@@ -53,6 +63,43 @@ namespace StandIn
         /// Call-back sessions by id, with the account that started each.
         /// </summary>
         public Dictionary<string, JsonObject> CallBacks { get; } = new Dictionary<string, JsonObject>();
+
+        public Dictionary<string, AuthorizationCode> GoogleCodes { get; } = new Dictionary<string, AuthorizationCode>();
+
+        /// <summary>
+        /// Google access tokens with their expiry, and the refresh tokens they come from.
+        /// </summary>
+        public Dictionary<string, DateTime> GoogleAccessTokens { get; } = new Dictionary<string, DateTime>();
+
+        public HashSet<string> GoogleRefreshTokens { get; } = new HashSet<string>();
+
+        /// <summary>
+        /// The People API's change counter, and when each person was last added or removed;
+        /// a sync token is the counter's value at the time of a listing.
+        /// </summary>
+        public long PeopleVersion { get; set; }
+
+        public Dictionary<string, long> PeopleAdded { get; } = new Dictionary<string, long>();
+
+        public Dictionary<string, long> PeopleRemoved { get; } = new Dictionary<string, long>();
+
+        public JsonObject Google
+        {
+            get { return (JsonObject)Data["google"]; }
+        }
+
+        /// <summary>
+        /// Removes a person from the Google user's connections, as the user would elsewhere.
+        /// </summary>
+        public void RemovePerson(string resourceName)
+        {
+            lock (Sync)
+            {
+                var people = Json.List(Google, "people");
+                people.Remove(people.First(p => Json.Str(p, "resourceName") == resourceName));
+                PeopleRemoved[resourceName] = ++PeopleVersion;
+            }
+        }
 
         public static StandInState Load(string path)
         {
