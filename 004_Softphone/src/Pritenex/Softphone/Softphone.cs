@@ -42,6 +42,16 @@ namespace Pritenex.Softphone {
 		~Softphone() => DisposeCore();
 
 		/// <summary>
+		/// Sets up the native-side object with this instance as the engine's handler, and asks the
+		/// engine for its softphone.
+		/// </summary>
+		public Softphone () {
+			_impl = (SoftphoneImpl*)Marshal.AllocHGlobal (sizeof (SoftphoneImpl));
+			_impl->Init (this);
+			Native.tok_CreateSoftphone (_impl);
+		}
+
+		/// <summary>
 		/// These static overloads do not use _impl, so they can run before any instance exists.
 		/// </summary>
 		public static void InitWaveAudio (Int32 mixerIn, Int32 mixerOut, Int32 waveIn, Int32 waveOut) => Native.tok_InitWaveAudio (mixerIn, mixerOut, waveIn, waveOut);
