@@ -13,7 +13,6 @@ internal class  Module1
     /// not be passed here.
     /// </summary>
     [DllImport("msvcrt.dll", EntryPoint = "free", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void free(void* p0);
 
@@ -22,25 +21,22 @@ internal class  Module1
     /// pointer.
     /// </summary>
     [DllImport("msvcrt.dll", EntryPoint = "malloc", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* malloc(uint p0);
 
     /// <summary>
     /// The first argument may be a device index cast to a handle, which lets driver messages be
-    /// sent without opening the device.
+    /// sent without opening the device. The message parameters are pointer-sized.
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveInMessage", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint waveInMessage(HWAVEIN__* p0, uint p1, uint p2, uint p3);
+    internal static extern unsafe uint waveInMessage(HWAVEIN__* p0, uint p1, nuint p2, nuint p3);
 
     /// <summary>
     /// The last argument is the size of the caps structure in bytes, so a mismatched struct layout
     /// gets a failed or partly filled result.
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveInGetDevCapsW", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint waveInGetDevCapsW(uint p0, tagWAVEINCAPSW* p1, uint p2);
 
@@ -49,7 +45,6 @@ internal class  Module1
     /// devices.
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveInGetNumDevs", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern uint waveInGetNumDevs();
 
@@ -57,12 +52,10 @@ internal class  Module1
     /// Same index-as-handle convention as waveInMessage, but for playback devices.
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveOutMessage", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint waveOutMessage(HWAVEOUT__* p0, uint p1, uint p2, uint p3);
+    internal static extern unsafe uint waveOutMessage(HWAVEOUT__* p0, uint p1, nuint p2, nuint p3);
 
     [DllImport("winmm.dll", EntryPoint = "waveOutGetDevCapsW", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint waveOutGetDevCapsW(uint p0, tagWAVEOUTCAPSW* p1, uint p2);
 
@@ -70,7 +63,6 @@ internal class  Module1
     /// Valid output device indexes run from zero to this count minus one.
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveOutGetNumDevs", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern uint waveOutGetNumDevs();
 }

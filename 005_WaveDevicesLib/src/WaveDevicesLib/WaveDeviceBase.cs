@@ -84,11 +84,39 @@ namespace WaveDevicesLib
         }
 
         /// <summary>
-        /// High word is major and low word is minor, e.g. 0x0005_000A gives version 5.10.
+        /// High-order byte is major and low-order byte is minor, e.g. 0x0501 gives version 5.1.
         /// </summary>
         protected Version GetVersion(uint value)
         {
-            return new Version((int)(value >> 16), (int)(value & 0x0000_FFFF));
+            return new Version((int)((value >> 8) & 0xFF), (int)(value & 0xFF));
+        }
+
+        /// <summary>
+        /// Asks the driver for the endpoint ID's size, reads it into a buffer of that size, and
+        /// gives null when a step fails.
+        /// </summary>
+        private unsafe String? GetEndpointId(int deviceId)
+        {
+            uint size = 0;
+            if (!MessageEndpointIdSize(deviceId, &size) || size == 0)
+            {
+                return null;
+            }
+
+            char* buffer = (char*)Module1.malloc(size);
+            if (buffer == null)
+            {
+                return null;
+            }
+
+            try
+            {
+                return MessageEndpointId(deviceId, buffer, size) ? GetString(buffer) : null;
+            }
+            finally
+            {
+                Module1.free(buffer);
+            }
         }
 
         private void ResetPriv()

@@ -25,11 +25,25 @@ namespace WaveDevicesLib
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
+        protected override unsafe bool GetDevCaps(int deviceId)
+        {
+            tagWAVEINCAPSW caps;
+            uint result = Module1.waveInGetDevCapsW((uint)deviceId, &caps, (uint)sizeof(tagWAVEINCAPSW));
+            GC.KeepAlive(this);
+            if (result != 0)
+            {
+                return false;
+            }
+
+            SetInCaps(&caps);
+            return true;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool MessageFunctionSize(int deviceId, uint msg, uint* size)
         {
-            // The size pointer is passed as a 32-bit message parameter, so this only holds for a
-            // 32-bit process.
-            uint result = Module1.waveInMessage((HWAVEIN__*)deviceId, msg, (uint)size, 0);
+            // The size pointer is passed as a pointer-sized message parameter.
+            uint result = Module1.waveInMessage((HWAVEIN__*)deviceId, msg, (nuint)size, 0);
             // Keeps this instance reachable until the native call returns.
             GC.KeepAlive(this);
             return result == 0;
@@ -38,8 +52,8 @@ namespace WaveDevicesLib
         [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool MessageFunctionString(int deviceId, uint msg, char* buffer, uint size)
         {
-            // The buffer address is narrowed to 32 bits, like the size pointer above.
-            uint result = Module1.waveInMessage((HWAVEIN__*)deviceId, msg, (uint)buffer, size);
+            // The buffer address is pointer-sized, like the size pointer above.
+            uint result = Module1.waveInMessage((HWAVEIN__*)deviceId, msg, (nuint)buffer, size);
             GC.KeepAlive(this);
             return result == 0;
         }

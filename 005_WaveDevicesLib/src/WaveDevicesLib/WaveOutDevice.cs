@@ -19,12 +19,30 @@ namespace WaveDevicesLib
             return (int)Module1.waveOutGetNumDevs();
         }
 
+        /// <summary>
+        /// Reads the caps, and keeps the output-only Support flags with them.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        protected override unsafe bool GetDevCaps(int deviceId)
+        {
+            tagWAVEOUTCAPSW caps;
+            uint result = Module1.waveOutGetDevCapsW((uint)deviceId, &caps, (uint)sizeof(tagWAVEOUTCAPSW));
+            GC.KeepAlive(this);
+            if (result != 0)
+            {
+                return false;
+            }
+
+            SetOutCaps(&caps);
+            _support = caps.dwSupport;
+            return true;
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool MessageFunctionSize(int deviceId, uint msg, uint* size)
         {
-            // The size pointer is narrowed to a 32-bit message parameter, so this relies on a
-            // 32-bit process.
-            uint result = Module1.waveOutMessage((HWAVEOUT__*)deviceId, msg, (uint)size, 0);
+            // The size pointer goes as a pointer-sized message parameter.
+            uint result = Module1.waveOutMessage((HWAVEOUT__*)deviceId, msg, (nuint)size, 0);
             GC.KeepAlive(this);
             return result == 0;
         }
@@ -33,7 +51,7 @@ namespace WaveDevicesLib
         protected override unsafe bool MessageFunctionString(int deviceId, uint msg, char* buffer, uint size)
         {
             // The buffer address goes as the first parameter and its byte size as the second.
-            uint result = Module1.waveOutMessage((HWAVEOUT__*)deviceId, msg, (uint)buffer, size);
+            uint result = Module1.waveOutMessage((HWAVEOUT__*)deviceId, msg, (nuint)buffer, size);
             GC.KeepAlive(this);
             return result == 0;
         }
