@@ -1017,7 +1017,7 @@ namespace Pritenex
 			request.FileName = fileName;
 			request.MimeType = mimeType;
 			request.PhoneNumber = from;
-			// The success check is skipped, so a response whose code is not Ok is still returned
+			// The success check is skipped, so a response whose code is not Success is still returned
 			// when it lists send results. Per-recipient failures are reported in the receipt
 			// rather than as an exception.
 			SendMessageResponse response = CallMethod<SendMessageResponse>(SendMessageMethod,
@@ -1347,7 +1347,7 @@ namespace Pritenex
 			// id.
 			RequestId rid = TraceRequest();
 			T response = RequestMethod<T>(System.Net.Http.HttpMethod.Post, method, req, rid);
-			// Only a code other than Ok throws here. Callers that pass skipSuccessCheck get every
+			// Only a code other than Success throws here. Callers that pass skipSuccessCheck get every
 			// response back and must judge the code themselves, as CheckVersion and SendMessage
 			// do.
 			if (!skipSuccessCheck && response.Code != (int) LaxResponseCode.Success)

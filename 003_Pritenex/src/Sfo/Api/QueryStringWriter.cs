@@ -8,7 +8,7 @@ namespace Sfo.Api
     /// <summary>
     /// XML writer that turns an object written by a data contract serializer into a URL query
     /// string: each data member becomes a URL-encoded "name=value" pair and the pairs are joined
-    /// by '&amp;'. Items of a list member repeat the member's name.
+    /// by '&amp;'. Items of a list member repeat the member's name; null members are left out.
     /// </summary>
     public class QueryStringWriter : XmlWriter
     {
@@ -18,6 +18,8 @@ namespace Sfo.Api
         private int _depth;
         private bool _leaf;
         private bool _inAttribute;
+        private string _attribute;
+        private bool _null;
 
         /// <summary>
         /// The query string written so far.
@@ -38,13 +40,14 @@ namespace Sfo.Api
             if (++_depth == 2)
                 _member = localName;
             _leaf = true;
+            _null = false;
             _value.Clear();
         }
 
         public override void WriteEndElement()
         {
             // Only elements without child elements carry a value.
-            if (_leaf && _depth >= 2)
+            if (_leaf && !_null && _depth >= 2)
             {
                 if (_query.Length > 0)
                     _query.Append('&');
@@ -62,6 +65,7 @@ namespace Sfo.Api
         public override void WriteStartAttribute(string prefix, string localName, string ns)
         {
             _inAttribute = true;
+            _attribute = localName;
         }
 
         public override void WriteEndAttribute()
@@ -74,6 +78,8 @@ namespace Sfo.Api
             // Attribute values are the serializer's type hints, not member values.
             if (!_inAttribute)
                 _value.Append(text);
+            else if (_attribute == "type" && text == "null")
+                _null = true;
         }
 
         public override void WriteChars(char[] buffer, int index, int count)
