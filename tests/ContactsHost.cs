@@ -67,7 +67,7 @@ namespace Tests
             }
             while (!Events.TryTake(out report, TimeSpan.FromSeconds(2)) && DateTime.UtcNow < deadline);
             // The source leaves its busy state just after reporting.
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
             return report;
         }
     }

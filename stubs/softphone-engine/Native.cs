@@ -111,15 +111,16 @@ internal static unsafe class Native
     }
 
     /// <summary>
-    /// Runs a call on the softphone; a refusal becomes its error code and the line's last error.
+    /// Runs a call on the softphone; a refusal is kept as the line's last error, and the call
+    /// gives what refused makes of its error code.
     /// </summary>
-    private static T Run<T>(SoftphoneImpl* impl, int line, Func<Phone, T> call, T refused)
+    private static T Attempt<T>(SoftphoneImpl* impl, int line, Func<Phone, T> call, Func<TOK_ErrorCode, T> refused)
     {
         lock (Sync)
         {
             Phone phone;
             if (impl == null || !Phones.TryGetValue(impl->Softphone, out phone))
-                return refused;
+                return refused(TOK_ErrorCode.TOK_ERROR_CODE_NO_SOFTPHONE);
             try
             {
                 return call(phone);
@@ -127,29 +128,19 @@ internal static unsafe class Native
             catch (Refusal e)
             {
                 phone.Errors[line] = e.Message;
-                return refused;
+                return refused(e.Code);
             }
         }
     }
 
+    private static T Run<T>(SoftphoneImpl* impl, int line, Func<Phone, T> call, T refused)
+    {
+        return Attempt(impl, line, call, code => refused);
+    }
+
     private static TOK_ErrorCode Run(SoftphoneImpl* impl, int line, Action<Phone> call)
     {
-        var code = TOK_ErrorCode.TOK_ERROR_CODE_NO_SOFTPHONE;
-        Run(impl, line, phone =>
-        {
-            try
-            {
-                call(phone);
-                code = TOK_ErrorCode.TOK_ERROR_CODE_SUCCESS;
-            }
-            catch (Refusal e)
-            {
-                code = e.Code;
-                throw;
-            }
-            return 0;
-        }, 0);
-        return code;
+        return Attempt(impl, line, phone => { call(phone); return TOK_ErrorCode.TOK_ERROR_CODE_SUCCESS; }, code => code);
     }
 
     /// <summary>
@@ -276,7 +267,7 @@ internal static unsafe class Native
             Connect(from);
             return;
         }
-        if (to.Call != null || to == from)
+        if (to.Call != null)
         {
             End(from, TOK_LineStatus.TOK_LINE_STATUS_BUSY);
             from.Phone.Handler.OnPlaceCallFailed(from.Id, TOK_PlaceCallStatus.TOK_PLACE_CALL_STATUS_BUSY);
