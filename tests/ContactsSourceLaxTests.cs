@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Pritenex;
 using Xunit;
@@ -47,8 +48,11 @@ namespace Tests
             Assert.Equal("DuplicateFailure", host.Next(source.Refresh));
             host.LaxClient.LoginUser(Ada, AdaPassword, "tests", null);
             server.State.AccessTokens.Clear();
+            source.Period = TimeSpan.FromMilliseconds(100);
             Assert.Equal("PermanentFailure", host.Next(source.Refresh));
             Assert.False(host.UseLax);
+            // The permanent failure ends the sync: no pass runs again by itself.
+            Assert.False(host.Events.TryTake(out var late, TimeSpan.FromSeconds(1)), late);
         }
     }
 }
