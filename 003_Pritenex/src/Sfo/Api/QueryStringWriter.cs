@@ -8,7 +8,8 @@ namespace Sfo.Api
     /// <summary>
     /// XML writer that turns an object written by a data contract serializer into a URL query
     /// string: each data member becomes a URL-encoded "name=value" pair and the pairs are joined
-    /// by '&amp;'. Items of a list member repeat the member's name; null members are left out.
+    /// by '&amp;'. Items of a list member repeat the member's name; null members and empty lists
+    /// are left out.
     /// </summary>
     public class QueryStringWriter : XmlWriter
     {
@@ -75,11 +76,16 @@ namespace Sfo.Api
 
         public override void WriteString(string text)
         {
-            // Attribute values are the serializer's type hints, not member values.
+            // Attribute values are the serializer's type hints, not member values. An array gives
+            // pairs only through its items, so an empty one gives none, like a null member. A
+            // member whose name is not a valid XML name is written as "item" with its name in an
+            // "item" attribute.
             if (!_inAttribute)
                 _value.Append(text);
-            else if (_attribute == "type" && text == "null")
+            else if (_attribute == "type" && (text == "null" || text == "array"))
                 _null = true;
+            else if (_attribute == "item" && _depth == 2)
+                _member = text;
         }
 
         public override void WriteChars(char[] buffer, int index, int count)
