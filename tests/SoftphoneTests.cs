@@ -31,7 +31,7 @@ namespace Tests
                 Softphone.ForceLogout += number => Events.Add("forced out " + number);
                 Softphone.DataUpdate += (number, type) => Events.Add("update " + number + " " + type);
                 Softphone.Reconnect += number => Events.Add("reconnect " + number);
-                Softphone.LineStatusChange += (line, status) => Events.Add(line + " " + status);
+                Softphone.LineStatusChange += (line, status) => Events.Add(line + " " + (status == TOK_LineStatus.TOK_LINE_STATUS_CONNECTED ? "connected" : status.ToString()));
                 Softphone.IncomingCall += (line, to, id, from, name, display) => Events.Add(line + " call to " + to + " from " + from);
                 Softphone.CallingIdUpdate += (line, id, number, name) => Events.Add(line + " talks to " + number);
                 Softphone.CallQualityChange += (line, quality) => Events.Add(line + " quality " + quality);
@@ -101,7 +101,7 @@ namespace Tests
             Assert.Equal(phone.Softphone.GetCallId(Line1), phone.Softphone.GetCallId(Line2));
 
             Assert.Equal(Success, phone.Softphone.Answer(Line2));
-            Assert.Equal(new[] { "2 TOK_LINE_STATUS_CONNECTED", "2 talks to 5550210", "2 quality 5", "1 TOK_LINE_STATUS_CONNECTED", "1 talks to 5550211", "1 quality 5" }, phone.Take());
+            Assert.Equal(new[] { "2 connected", "2 talks to 5550210", "2 quality 5", "1 connected", "1 talks to 5550211", "1 quality 5" }, phone.Take());
             Assert.Equal(Success, phone.Softphone.SendDtmf(Line1, "7#"));
             Assert.Equal(new[] { "2 dtmf 7", "2 dtmf #" }, phone.Take());
             Assert.Equal(TOK_ErrorCode.TOK_ERROR_CODE_INVALID_ARGUMENT, phone.Softphone.SendDtmf(Line1, "x"));
@@ -125,7 +125,7 @@ namespace Tests
             phone.Softphone.Accept(Line1);
             phone.Take();
             Assert.Equal(Success, phone.Softphone.Transfer(Line1, "5550299"));
-            Assert.Equal(new[] { "1 TOK_LINE_STATUS_TRANSFERRED", "1 TOK_LINE_STATUS_IDLE", "2 TOK_LINE_STATUS_TRANSFERRED", "2 TOK_LINE_STATUS_DIALING", "2 TOK_LINE_STATUS_CONNECTED", "2 talks to 5550299", "2 quality 5" }, phone.Take());
+            Assert.Equal(new[] { "1 TOK_LINE_STATUS_TRANSFERRED", "1 TOK_LINE_STATUS_IDLE", "2 TOK_LINE_STATUS_TRANSFERRED", "2 TOK_LINE_STATUS_DIALING", "2 connected", "2 talks to 5550299", "2 quality 5" }, phone.Take());
         }
 
         [Fact]

@@ -46,6 +46,19 @@ namespace StandIn
         private StandInState(JsonObject data)
         {
             Data = data;
+            _lastId = Math.Max(_lastId, HighestId(data));
+        }
+
+        /// <summary>
+        /// The highest whole number named "id" or "...Id" in a node and the nodes it holds.
+        /// </summary>
+        private static long HighestId(JsonNode node)
+        {
+            if (node is JsonArray array)
+                return array.Select(HighestId).DefaultIfEmpty().Max();
+            if (node is JsonObject obj)
+                return obj.Select(p => (p.Key == "id" || p.Key.EndsWith("Id")) && p.Value is JsonValue v && v.TryGetValue(out long n) ? n : HighestId(p.Value)).DefaultIfEmpty().Max();
+            return 0;
         }
 
         /// <summary>
@@ -107,7 +120,7 @@ namespace StandIn
         }
 
         /// <summary>
-        /// A new id, above every id of the data file.
+        /// A new id, above every id of the data file and never below 1000001.
         /// </summary>
         public long NextId()
         {

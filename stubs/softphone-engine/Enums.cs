@@ -1,6 +1,7 @@
 // Stand-in for the native softphone engine's enums (global, as the engine's header declares
 // them): the members that the wrapper names and those that the engine stand-in (Native.cs)
-// reports.
+// reports. The enums that only the engine's events carry are internal, so that a caller's plain
+// name means the wrapper's enum of the same name that Softphone's events carry.
 
 public enum TOK_ErrorCode
 {
@@ -77,7 +78,7 @@ public enum TOK_MobileAecMode
     TOK_MOBILE_AEC_MODE_ON = 1
 }
 
-public enum TOK_LineStatus
+internal enum TOK_LineStatus
 {
     TOK_LINE_STATUS_IDLE = 0,
     TOK_LINE_STATUS_DIALING = 1,
@@ -94,24 +95,24 @@ public enum TOK_LineStatus
     TOK_LINE_STATUS_DISCONNECTED = 12
 }
 
-public enum TOK_DataUpdateType
+internal enum TOK_DataUpdateType
 {
     TOK_DATA_UPDATE_TYPE_CREDENTIALS = 0
 }
 
-public enum TOK_PlaceCallStatus
+internal enum TOK_PlaceCallStatus
 {
     TOK_PLACE_CALL_STATUS_INVALID_NUMBER = 1,
     TOK_PLACE_CALL_STATUS_BUSY = 2
 }
 
-public enum TOK_State
+internal enum TOK_State
 {
     TOK_STATE_LOGGED_OUT = 0,
     TOK_STATE_LOGGED_IN = 1
 }
 
-public enum TOK_ConfEvent
+internal enum TOK_ConfEvent
 {
     TOK_CONF_EVENT_CREATED = 0,
     TOK_CONF_EVENT_PARTICIPANT_ADDED = 1,

@@ -446,7 +446,7 @@ namespace Pritenex.Softphone {
 		/// This converts the native enum to this namespace's enum by numeric value. A code with no
 		/// matching named member passes through unchanged.
 		/// </summary>
-		protected void OnLineStatusChange (Int32 line, global::TOK_LineStatus statusCode) {
+		private void OnLineStatusChange (Int32 line, global::TOK_LineStatus statusCode) {
 			var _event = LineStatusChange;
 			if (_event != null) {
 				_event (line, (TOK_LineStatus)statusCode);
@@ -465,7 +465,7 @@ namespace Pritenex.Softphone {
 
 		void ISoftphoneHandler.OnForceLogout (Char* phoneNumber) => OnForceLogout (phoneNumber);
 
-		protected void OnDataUpdate (Char* phoneNumber, global::TOK_DataUpdateType type) {
+		private void OnDataUpdate (Char* phoneNumber, global::TOK_DataUpdateType type) {
 			var v0 = new String (phoneNumber);
 			var _event = DataUpdate;
 			if (_event != null) {
@@ -475,7 +475,7 @@ namespace Pritenex.Softphone {
 
 		void ISoftphoneHandler.OnDataUpdate (Char* phoneNumber, global::TOK_DataUpdateType type) => OnDataUpdate (phoneNumber, type);
 
-		protected void OnPlaceCallFailed (Int32 line, global::TOK_PlaceCallStatus errorCode) {
+		private void OnPlaceCallFailed (Int32 line, global::TOK_PlaceCallStatus errorCode) {
 			var _event = PlaceCallFailed;
 			if (_event != null) {
 				_event (line, (TOK_PlaceCallStatus)errorCode);
@@ -507,7 +507,7 @@ namespace Pritenex.Softphone {
 
 		void ISoftphoneHandler.OnServerAddrUpdate (Char** addrList, UInt32 addrCount) => OnServerAddrUpdate (addrList, addrCount);
 
-		protected void OnStateChange (global::TOK_State stateCode) {
+		private void OnStateChange (global::TOK_State stateCode) {
 			var _event = StateChange;
 			if (_event != null) {
 				_event ((TOK_State)stateCode);
@@ -516,7 +516,7 @@ namespace Pritenex.Softphone {
 
 		void ISoftphoneHandler.OnStateChange (global::TOK_State stateCode) => OnStateChange (stateCode);
 
-		protected void OnConferenceEvent (Int32 line, global::TOK_ConfEvent confEvent, UInt32 participantId) {
+		private void OnConferenceEvent (Int32 line, global::TOK_ConfEvent confEvent, UInt32 participantId) {
 			var _event = ConferenceEvent;
 			if (_event != null) {
 				_event (line, (TOK_ConfEvent)confEvent, participantId);
