@@ -366,10 +366,9 @@ namespace Pritenex
             }
             lock (_sync)
             {
-                // If Dispose ran during Sync, the timer is gone and no next tick is scheduled.
-                if (_timer == null) return; // abort if shutting down
-                // If EndSync ran during Sync (as a permanent failure does), the source stays ended.
-                if (_state != State.Busy) return;
+                // If EndSync or Dispose ran during Sync (a permanent failure calls EndSync), the
+                // source stays ended and no next tick is scheduled.
+                if (_state != State.Busy) return; // abort if ended or shutting down
                 _state = State.Active; // release the busy lock
                 /* Schedule the next sync after the period. We don't throw if
                  * the timer fails to start since the state has already been
