@@ -35,6 +35,8 @@ namespace Tests
             host.UseLax = false;
             Assert.Equal("changed", host.Next(source.Refresh));
             Assert.Null(source.GetLatest());
+            // The using statement disposes the source a second time.
+            source.Dispose();
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Google.Apis.PeopleService.v1;
 using Google.GData.Client;
@@ -129,7 +130,9 @@ namespace Tests
             Assert.Equal(Convert.FromBase64String("/9j/4AAQSkZJRgABAQAAAQABAAD/2Q=="), File.ReadAllBytes(bob.ImagePath));
             Assert.Null(contacts["people/c2"].ImagePath);
 
+            // Two passes by changes: the first must bring the sync token that the second uses.
             source.CreateContact(new ContactInput { FirstName = "Grace", MobileTelephoneNumber = "5550133" });
+            Assert.Equal("changed", host.Next(source.BeginSync));
             server.State.RemovePerson("people/c2");
             Assert.Equal("changed", host.Next(source.BeginSync));
             var changed = source.GetLatest().Cast<ContactOutput>().ToList();
@@ -139,6 +142,26 @@ namespace Tests
 
             Assert.Equal("changed", host.Next(source.Refresh));
             Assert.NotSame(bob, source.GetLatest().Cast<ContactOutput>().Single(c => c.FirstName == "Bob"));
+        }
+
+        [Fact]
+        public void ConnectionsBeyondOnePageAreAllRead()
+        {
+            using var server = new StandInHost();
+            var host = NewHost(server);
+            host.OAuth2Params = SignIn(host);
+            lock (server.State.Sync)
+                for (int i = 0; i < 1000; i++)
+                    Json.List(server.State.Google, "people").Add(new JsonObject { ["resourceName"] = "people/p" + i });
+            using var source = new ContactsSourceGoogle(host, host, host);
+            Assert.Equal("changed", host.Next(source.BeginSync));
+            var first = source.GetLatest();
+            Assert.Equal(1002, first.Count);
+
+            // The last page brought the sync token, so the next pass reads only the change.
+            server.State.RemovePerson("people/c2");
+            Assert.Equal("changed", host.Next(source.BeginSync));
+            Assert.Equal(first.Cast<ContactOutput>().Where(c => c.Key != "people/c2"), source.GetLatest());
         }
 
         [Fact]

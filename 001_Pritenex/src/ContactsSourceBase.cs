@@ -404,8 +404,8 @@ namespace Pritenex
             if (disposing)
             {
                 // EndSync runs before the timer is disposed, because it throws
-                // ObjectDisposedException once _timer is null.
-                EndSync(); // stop any syncing
+                // ObjectDisposedException once _timer is null; a second Dispose skips it.
+                if (_timer != null) EndSync(); // stop any syncing
                 lock (_sync)
                 {
                     if (_timer != null)

@@ -209,49 +209,54 @@ namespace Pritenex
                     snapshot = null;
                 }
 
-                // A full listing always republishes, even when it returns no connections.
+                // A full listing always republishes, even when it returns no connections. Every
+                // pass asks for a new sync token, so the next one can go by changes too.
                 bool refreshContacts = (snapshot == null);
+                lastRequest.RequestSyncToken = true;
                 if (snapshot != null)
                 {
                     snapshot.UpdateRequest(ref lastRequest);
                 }
-                else
-                {
-                    lastRequest.RequestSyncToken = true;
-                }
 
-                ListConnectionsResponse lastResponse = lastRequest.Execute();
-                // Connections is null when nothing is returned, e.g. an incremental request with
-                // no changes.
-                var connections = lastResponse.Connections ?? new List<Person>();
                 // Incremental changes are applied in place to the map taken from the snapshot.
                 var contacts = (snapshot != null) ? snapshot.Contacts : new Dictionary<string, ContactInfo>();
-                foreach (Person person in connections)
+                ListConnectionsResponse lastResponse;
+                // Pages are read until the last one, which holds the sync token.
+                do
                 {
-                    if (!AllowSync)
+                    lastResponse = lastRequest.Execute();
+                    lastRequest.PageToken = lastResponse.NextPageToken;
+                    // Connections is null when nothing is returned, e.g. an incremental request
+                    // with no changes.
+                    var connections = lastResponse.Connections ?? new List<Person>();
+                    foreach (Person person in connections)
                     {
-                        // Sync is disabled so this thread should terminate.
-                        return;
-                    }
-
-                    string key = GetKeyForPerson(person);
-                    if (person.Metadata != null)
-                    {
-                        // Deletions only trigger a refresh when the key was actually present.
-                        if ((person.Metadata.Deleted.HasValue) && (person.Metadata.Deleted.Value))
+                        if (!AllowSync)
                         {
-                            if (contacts.Remove(key))
-                            {
-                                refreshContacts = true;
-                            }
-                            continue;
+                            // Sync is disabled so this thread should terminate.
+                            return;
                         }
+
+                        string key = GetKeyForPerson(person);
+                        if (person.Metadata != null)
+                        {
+                            // Deletions only trigger a refresh when the key was actually present.
+                            if ((person.Metadata.Deleted.HasValue) && (person.Metadata.Deleted.Value))
+                            {
+                                if (contacts.Remove(key))
+                                {
+                                    refreshContacts = true;
+                                }
+                                continue;
+                            }
+                        }
+                        var info = CreateContactInfoFromPerson(person);
+                        // Adds a new contact or replaces an existing one by resource name.
+                        contacts[key] = info;
+                        refreshContacts = true;
                     }
-                    var info = CreateContactInfoFromPerson(person);
-                    // Adds a new contact or replaces an existing one by resource name.
-                    contacts[key] = info;
-                    refreshContacts = true;
                 }
+                while (!string.IsNullOrEmpty(lastResponse.NextPageToken));
                 // Stored before the image loop, so an early return there keeps the incremental
                 // state.
                 Interlocked.Exchange(ref _contactsSnapshot, new ContactsSnapshot(lastResponse.NextSyncToken, contacts));
@@ -470,7 +475,7 @@ namespace Pritenex
                     HttpClientInitializer = new ConfigurableHttpClientInitializer(_settings.OAuth2Params, _authHandler),
                     ApplicationName = AppName,
                 };
-                var googleContactService = new PeopleServiceService(initializer);
+                using var googleContactService = new PeopleServiceService(initializer);
                 foreach (var membership in person.Memberships)
                 {
                     try
@@ -534,16 +539,19 @@ namespace Pritenex
                     info.ImageSaved();
                     return;
                 }
+                // The photo is written under another name first, so a download that fails
+                // partway leaves no file at imagePath.
                 using (var client = new WebClient())
                 {
                     using (var stream = client.OpenRead(photoUri))
                     {
-                        using (var writeStream = File.Create(imagePath))
+                        using (var writeStream = File.Create(imagePath + ".part"))
                         {
                             stream.CopyTo(writeStream);
                         }
                     }
                 }
+                File.Move(imagePath + ".part", imagePath, true);
 
                 info.ImageSaved();
             }

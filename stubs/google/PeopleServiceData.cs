@@ -88,6 +88,7 @@ namespace Google.Apis.PeopleService.v1.Data
     public class ListConnectionsResponse : IDirectResponseSchema
     {
         [JsonProperty("connections")] public virtual IList<Person> Connections { get; set; }
+        [JsonProperty("nextPageToken")] public virtual string NextPageToken { get; set; }
         [JsonProperty("nextSyncToken")] public virtual string NextSyncToken { get; set; }
         [JsonProperty("etag")] public virtual string ETag { get; set; }
     }

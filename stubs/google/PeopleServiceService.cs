@@ -68,7 +68,8 @@ namespace Google.Apis.PeopleService.v1
             }
 
             /// <summary>
-            /// Lists the connections of a person; with a sync token, only what changed since it.
+            /// Lists the connections of a person a page at a time; with a sync token, only what changed
+            /// since it.
             /// </summary>
             public class ListRequest : ClientServiceRequest<ListConnectionsResponse>
             {
@@ -86,6 +87,9 @@ namespace Google.Apis.PeopleService.v1
 
                 [RequestParameter("pageSize", RequestParameterType.Query)]
                 public virtual int? PageSize { get; set; }
+
+                [RequestParameter("pageToken", RequestParameterType.Query)]
+                public virtual string PageToken { get; set; }
 
                 [RequestParameter("syncToken", RequestParameterType.Query)]
                 public virtual string SyncToken { get; set; }
@@ -105,6 +109,7 @@ namespace Google.Apis.PeopleService.v1
                     RequestParameters.Add("resourceName", new Parameter { Name = "resourceName", IsRequired = true, ParameterType = "path" });
                     RequestParameters.Add("personFields", new Parameter { Name = "personFields", IsRequired = false, ParameterType = "query" });
                     RequestParameters.Add("pageSize", new Parameter { Name = "pageSize", IsRequired = false, ParameterType = "query" });
+                    RequestParameters.Add("pageToken", new Parameter { Name = "pageToken", IsRequired = false, ParameterType = "query" });
                     RequestParameters.Add("syncToken", new Parameter { Name = "syncToken", IsRequired = false, ParameterType = "query" });
                     RequestParameters.Add("requestSyncToken", new Parameter { Name = "requestSyncToken", IsRequired = false, ParameterType = "query" });
                 }

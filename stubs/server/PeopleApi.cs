@@ -1,6 +1,6 @@
 // Stand-in for Google's People API (people.googleapis.com), at the paths that the People client
-// stand-in (stubs/google) calls: the signed-in user's connections, with sync tokens, new contacts
-// and contact groups. Each answers 401 without a bearer access token issued by the sign-in
+// stand-in (stubs/google) calls: the signed-in user's connections, page by page and with sync
+// tokens, new contacts and contact groups. Each answers 401 without a bearer access token issued by the sign-in
 // stand-in. The people, groups and photos come from the data file; photos are served here.
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,7 @@ namespace StandIn
 
         public static void Map(WebApplication app, StandInState state)
         {
-            app.MapGet("/v1/people/me/connections", (HttpContext context, string syncToken, bool? requestSyncToken) =>
+            app.MapGet("/v1/people/me/connections", (HttpContext context, string syncToken, bool? requestSyncToken, int? pageSize, string pageToken) =>
             {
                 lock (state.Sync)
                 {
@@ -34,8 +34,14 @@ namespace StandIn
                             .Select(r => new JsonObject { ["resourceName"] = r.Key, ["metadata"] = new JsonObject { ["deleted"] = true } });
                         people = people.Where(p => state.PeopleAdded.GetValueOrDefault(Json.Str(p, "resourceName")) > since).Concat(removed);
                     }
-                    reply["connections"] = new JsonArray(people.Select(p => (JsonNode)WithPhotoUrls(p, context)).ToArray());
-                    if (syncToken != null || requestSyncToken == true)
+                    // A page token is the number of connections that earlier pages held; a sync
+                    // token comes on the last page, and only when it is asked for.
+                    int skip = pageToken == null ? 0 : int.Parse(pageToken), size = pageSize ?? 100;
+                    var all = people.ToList();
+                    reply["connections"] = new JsonArray(all.Skip(skip).Take(size).Select(p => (JsonNode)WithPhotoUrls(p, context)).ToArray());
+                    if (skip + size < all.Count)
+                        reply["nextPageToken"] = (skip + size).ToString();
+                    else if (requestSyncToken == true)
                         reply["nextSyncToken"] = state.PeopleVersion.ToString();
                     return Results.Content(reply.ToJsonString(), "application/json");
                 }
