@@ -423,8 +423,9 @@ namespace Sfo.Api
         /// <returns>Response object.</returns>
         protected T Deserialize<T>(byte[] data)
         {
-            // Only null maps to default(T); any other data goes to the deserializer.
-            if (data == null)
+            // No data or an empty body (e.g. 204 No Content) maps to default(T); any other data
+            // goes to the deserializer.
+            if (data == null || data.Length == 0)
                 return default(T);
 
             using (var stream = new MemoryStream(data))
