@@ -1397,12 +1397,11 @@ internal partial class Module1
                         catch (OutOfMemoryException)
                         {
                             // If doubling fails, a second attempt adds only room for 2 entries (8
-                            // bytes). The size still goes up by 4, so the recorded size and the
-                            // real allocation differ from this point on.
+                            // bytes), and the size goes up by the same 2.
                             IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
                             end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);
                             begin = (delegate*<void>*)grown.ToPointer();
-                            *__pexit_list_size = *__pexit_list_size + 4;
+                            *__pexit_list_size = *__pexit_list_size + 2;
                         }
                     }
                     *end = func;
