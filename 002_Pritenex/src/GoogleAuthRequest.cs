@@ -161,6 +161,9 @@ namespace Pritenex
 			// The finalizer path does nothing because the only resources are managed objects.
 			if (!disposing) return;
 			Done();
+			// A sign-in still running no longer reaches this request.
+			_googleAuthHandler.StatusChanged -= ContactsManager_StatusChanged;
+			_googleAuthHandler.UserAuthorized -= ContactsManager_UserAuthorized;
 			lock (_sync)
 			{
 				if (_event != null)
