@@ -68,8 +68,8 @@ namespace Google.Apis.PeopleService.v1
             }
 
             /// <summary>
-            /// Lists the connections of a person a page at a time; with a sync token, only what changed
-            /// since it.
+            /// Lists the connections of a person a page at a time; with a sync token, only what
+            /// changed since it.
             /// </summary>
             public class ListRequest : ClientServiceRequest<ListConnectionsResponse>
             {

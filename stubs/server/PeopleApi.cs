@@ -1,7 +1,8 @@
 // Stand-in for Google's People API (people.googleapis.com), at the paths that the People client
 // stand-in (stubs/google) calls: the signed-in user's connections, page by page and with sync
-// tokens, new contacts and contact groups. Each answers 401 without a bearer access token issued by the sign-in
-// stand-in. The people, groups and photos come from the data file; photos are served here.
+// tokens, new contacts and contact groups. Each answers 401 without a bearer access token issued
+// by the sign-in stand-in. The people, groups and photos come from the data file; photos are
+// served here.
 using System;
 using System.Collections.Generic;
 using System.Linq;
