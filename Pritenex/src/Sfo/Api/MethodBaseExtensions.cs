@@ -92,25 +92,25 @@ namespace Sfo.Api
                 writer.Write(GenericArgsEnd);
             }
             writer.Write(ParametersStart);
-            var joinees = method.GetParameters();
-            if (joinees != null)
+            var parameters = method.GetParameters();
+            if (parameters != null)
             {
                 bool first = true;
-                foreach (var joinee in joinees)
+                foreach (var parameter in parameters)
                 {
                     if (first) first = false;
                     else writer.Write(ArgsDelimiter);
                     // Writes "out" for parameters marked Out, and "ref" when the parameter is also
                     // marked In. By-ref parameter types keep their '&' suffix, e.g. "out Int32&
                     // value".
-                    if (joinee.IsOut)
+                    if (parameter.IsOut)
                     {
-                        writer.Write(joinee.IsIn ? Ref : Out);
+                        writer.Write(parameter.IsIn ? Ref : Out);
                         writer.Write(Space);
                     }
-                    joinee.ParameterType.WriteGenericString(writer);
+                    parameter.ParameterType.WriteGenericString(writer);
                     writer.Write(Space);
-                    writer.Write(joinee.Name);
+                    writer.Write(parameter.Name);
                 }
             }
             writer.Write(ParametersEnd);

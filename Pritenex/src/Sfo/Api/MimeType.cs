@@ -10,15 +10,15 @@ namespace Sfo.Api
     /// </summary>
     public static class MimeType
     {
-         /// <summary>
-         /// Lookups read HKEY_CLASSES_ROOT. Extension keys such as ".png" hold a Content Type
-         /// value, and MIME\Database\Content Type\&lt;type&gt; holds an Extension value.
-         /// </summary>
-         private const string TypeLookupPath = @"MIME\Database\Content Type";
-         private const string ExtensionValue = "Extension";
-         private const string ContentTypeValue = "Content Type";
-       
-         /// <summary>
+        /// <summary>
+        /// Lookups read HKEY_CLASSES_ROOT. Extension keys such as ".png" hold a Content Type
+        /// value, and MIME\Database\Content Type\&lt;type&gt; holds an Extension value.
+        /// </summary>
+        private const string TypeLookupPath = @"MIME\Database\Content Type";
+        private const string ExtensionValue = "Extension";
+        private const string ContentTypeValue = "Content Type";
+
+        /// <summary>
         /// Get MIME type for file extension.
         /// </summary>
         /// <param name="fileName">File name.</param>
@@ -47,8 +47,8 @@ namespace Sfo.Api
 
             // ContentType throws FormatException on malformed input. MediaType drops parameters,
             // so "text/html; charset=utf-8" looks up "text/html".
-            var mt = new ContentType(mimeType);
-            return GetValue(string.Concat(TypeLookupPath, Path.DirectorySeparatorChar, mt.MediaType), ExtensionValue);
+            var contentType = new ContentType(mimeType);
+            return GetValue(string.Concat(TypeLookupPath, Path.DirectorySeparatorChar, contentType.MediaType), ExtensionValue);
         }
 
         private static string GetValue(string path, string valueName, string def = null)

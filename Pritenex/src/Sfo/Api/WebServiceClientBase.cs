@@ -86,7 +86,7 @@ namespace Sfo.Api
             /// Write tracing data for this request.
             /// </summary>
             /// <param name="eventType">Trace event.</param>
-            /// <param name="message">Messsage.</param>
+            /// <param name="message">Message.</param>
             public void Trace(TraceEventType eventType, string message)
             {
                 _trace.TraceEvent(eventType, this.Id, message);
@@ -162,7 +162,7 @@ namespace Sfo.Api
         /// Create client for a service manager.
         /// </summary>
         /// <param name="name">Service manager unique name.</param>
-        /// <param name="uri">Service  manager URI.</param>
+        /// <param name="uri">Service manager URI.</param>
         /// <param name="path">URI subpath for service.</param>
         /// <exception cref="ArgumentNullException" />
         protected WebServiceClientBase(string name, Uri uri, string path = null)
@@ -266,7 +266,7 @@ namespace Sfo.Api
         }
 
         /// <summary>
-        /// Get reqest headers.
+        /// Get request headers.
         /// </summary>
         protected HttpRequestHeaders DefaultRequestHeaders
         {
@@ -308,9 +308,9 @@ namespace Sfo.Api
             HttpContent content = GetRequestContent(method, request);
             // Disposing the response releases the connection. The body has already been read by
             // then, as required by ResponseHeadersRead.
-            using (var reponse = RunRequest(reqId, method, uri, content))
+            using (var response = RunRequest(reqId, method, uri, content))
             {
-                return this.HandleResponse<T>(reqId, reponse);
+                return this.HandleResponse<T>(reqId, response);
             }
         }
 
@@ -328,9 +328,9 @@ namespace Sfo.Api
 
             Uri uri = GetRequestUri(method, path, request);
             HttpContent content = GetRequestContent(method, request);
-            using (var reponse = RunRequest(reqId, method, uri, content))
+            using (var response = RunRequest(reqId, method, uri, content))
             {
-                HandleResponse(reqId, reponse);
+                HandleResponse(reqId, response);
             }
         }
 
@@ -350,9 +350,9 @@ namespace Sfo.Api
             reqId = reqId ?? this.TraceRequest();
 
             Uri uri = GetRequestUri(path, query);
-            using (var reponse = RunRequest(reqId, method, uri, content))
+            using (var response = RunRequest(reqId, method, uri, content))
             {
-                return this.HandleResponse<T>(reqId, reponse);
+                return this.HandleResponse<T>(reqId, response);
             }
         }
 
@@ -371,9 +371,9 @@ namespace Sfo.Api
             reqId = reqId ?? this.TraceRequest();
 
             Uri uri = GetRequestUri(path, query);
-            using (var reponse = RunRequest(reqId, method, uri, content))
+            using (var response = RunRequest(reqId, method, uri, content))
             {
-                return HandleResponseRaw(reqId, reponse);
+                return HandleResponseRaw(reqId, response);
             }
         }
 
@@ -391,9 +391,9 @@ namespace Sfo.Api
             reqId = reqId ?? this.TraceRequest();
 
             Uri uri = GetRequestUri(path, query);
-            using (var reponse = RunRequest(reqId, method, uri, content))
+            using (var response = RunRequest(reqId, method, uri, content))
             {
-                HandleResponse(reqId, reponse);
+                HandleResponse(reqId, response);
             }
         }
 
@@ -466,7 +466,7 @@ namespace Sfo.Api
         /// <summary>
         /// Get deserializer.
         /// </summary>
-        /// <param name="type">Respose/deserialzed object type.</param>
+        /// <param name="type">Response/deserialized object type.</param>
         /// <returns>Deserializer instance.</returns>
         protected virtual XmlObjectSerializer GetDeserializer(Type type)
         {

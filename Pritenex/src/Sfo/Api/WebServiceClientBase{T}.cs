@@ -45,8 +45,8 @@ namespace Sfo.Api
         {
             // The counter is static per closed generic type, so each client type numbers its
             // requests separately, shared across its instances.
-            int tn = RequestIdMask & Interlocked.Increment(ref _reqId);
-            return new RequestId(_trace, this.Name, tn);
+            int id = RequestIdMask & Interlocked.Increment(ref _reqId);
+            return new RequestId(_trace, this.Name, id);
         }
 
         static WebServiceClientBase()
