@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Pritenex
 {
-    #region IProuduct
+    #region IProduct
 
     /// <summary>
     /// A purchasable product together with its promotion and discount terms.

@@ -14,13 +14,6 @@ namespace Pritenex
 	/// Lax web service client.
 	/// Coordinate the data and call the appropriate lax service.
 	/// </summary>
-	/// 
-	/// <list type="table">
-	///   <listheader>
-	///     <term>Status</term>
-	///     <description>All related Lax service methods are complete.</description>
-	///   </listheader>
-	/// </list>
 	public sealed class LaxClient : WebServiceClientBase<LaxClient>
 	{
 		#region Constants
@@ -1001,17 +994,17 @@ namespace Pritenex
 		/// </summary>
 		/// <param name="from">Single sender phone number</param>
 		/// <param name="to">One or more recipient phone numbers.</param>
-		/// <param name="messsage">message body.</param>
+		/// <param name="message">message body.</param>
 		/// <param name="subject">MMS subject line.</param>
 		/// <param name="attachment">Base64 encoded attachment.</param>
 		/// <param name="fileName">File name of the attachment.</param>
 		/// <param name="mimeType">MimeType of the attachment.</param>
 		/// <returns>a result set of registered destinations and any failures</returns>
-		public IMessageReceipt SendMessage(string from, IEnumerable<string> to, string messsage, string subject, string attachment, string fileName, string mimeType)
+		public IMessageReceipt SendMessage(string from, IEnumerable<string> to, string message, string subject, string attachment, string fileName, string mimeType)
 		{
 			SendMessageRequest request = NewRequest<SendMessageRequest>();
 			request.To = to;
-			request.Message = messsage;
+			request.Message = message;
 			request.Subject = subject;
 			request.Attachment = attachment;
 			request.FileName = fileName;
@@ -1275,11 +1268,10 @@ namespace Pritenex
 			// pairs, so a token or number with reserved characters stays one query value.
 			NameValueCollection param = HttpUtility.ParseQueryString(String.Empty);
 			// If no one is logged in, the token is null and the link carries no usable session.
-			param.Add("t", _accessToken);
-			param.Add("a", number);
+			param.Add(AccessTokenParam, _accessToken);
+			param.Add(PhoneNumberParam, number);
 			// Setting Query replaces any query string already present on the attachment URL, so
-			// only the "t" and "a" pairs remain. The names match AccessTokenParam and
-			// PhoneNumberParam.
+			// only the token and number pairs remain.
 			builder.Query = param.ToString();
 			return builder.Uri;
 		}
@@ -1378,14 +1370,14 @@ namespace Pritenex
 		/// <returns>A string representation of the DeviceInfo object. ('platform device.uniqueIdentifier.vendorIdentifier operatingSystemVersion appVersion')</returns>
 		private String GetDeviceInfo(String device)
 		{
-			String st = new DeviceInfo(device).ToString();
+			String deviceInfo = new DeviceInfo(device).ToString();
 			// The device string is cut to its first 500 characters. For example, a 620-character
 			// string keeps characters 0 through 499.
-			if (st.Length > MaxDeviceLength)
+			if (deviceInfo.Length > MaxDeviceLength)
 			{
-				return st.Substring(0, MaxDeviceLength);
+				return deviceInfo.Substring(0, MaxDeviceLength);
 			}
-			return st;
+			return deviceInfo;
 		}
 
 		#endregion
