@@ -1,9 +1,4 @@
 using System;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Security.Cryptography;
-using System.Web;
-using System.Xml.Serialization;
 
 namespace Pritenex
 {

@@ -20,9 +20,8 @@ namespace Pritenex.Internal
     {
       get
       {
-        var ldt = this._date;
         // Converts through LaxDate, so the number sent is the service's date encoding.
-        return ldt.HasValue ? (long)ldt.Value : (long?)null;
+        return this._date.HasValue ? (long)this._date.Value : (long?)null;
       }
       set
       {
@@ -35,8 +34,7 @@ namespace Pritenex.Internal
     {
       get
       {
-        var ldt = this._date;
-        return ldt.HasValue ? (DateTime)ldt.Value : (DateTime?)null;
+        return this._date.HasValue ? (DateTime)this._date.Value : (DateTime?)null;
       }
       set
       {
@@ -53,8 +51,7 @@ namespace Pritenex.Internal
     {
       get
       {
-        var ldt = this._duration;
-        return ldt.HasValue ? (int)ldt.Value : (int?)null;
+        return this._duration.HasValue ? (int)this._duration.Value : (int?)null;
       }
       set
       {
@@ -67,8 +64,7 @@ namespace Pritenex.Internal
     {
       get
       {
-        var ldt = this._duration;
-        return ldt.HasValue ? (TimeSpan)ldt.Value : (TimeSpan?)null;
+        return this._duration.HasValue ? (TimeSpan)this._duration.Value : (TimeSpan?)null;
       }
       set
       {

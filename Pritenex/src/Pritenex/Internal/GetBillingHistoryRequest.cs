@@ -12,15 +12,15 @@ namespace Pritenex.Internal
         [IgnoreDataMember]
         public DateTime? SinceDate
         {
-            get { return (DateTime?)_sinceDate; }
-            set { _sinceDate = (LaxDate?)value; }
+            get { return _sinceDate; }
+            set { _sinceDate = value; }
         }
 
         [IgnoreDataMember]
         public DateTime? ToDate
         {
-            get { return (DateTime?)_toDate; }
-            set { _toDate = (LaxDate?)value; }
+            get { return _toDate; }
+            set { _toDate = value; }
         }
 
         /// <summary>
@@ -31,15 +31,15 @@ namespace Pritenex.Internal
         private long? SinceDateSerializable
         {
             // Shares _sinceDate with SinceDate, so a null date stays null on the wire.
-            get { return (long?)_sinceDate; }
-            set { _sinceDate = (LaxDate?)value; }
+            get { return _sinceDate; }
+            set { _sinceDate = value; }
         }
 
         [DataMember(Name = "toDate", Order = 1)]
         private long? ToDateSerializable
         {
-            get { return (long?)_toDate; }
-            set { _toDate = (LaxDate?)value; }
+            get { return _toDate; }
+            set { _toDate = value; }
         }
 
         [DataMember(Name = "maxCount", Order = 2)]

@@ -19,15 +19,15 @@ namespace Pritenex.Internal
         [IgnoreDataMember]
         public DateTime? SinceDate
         {
-            get { return (DateTime?)_sinceDate; }
-            set { _sinceDate = (LaxDate?)value; }
+            get { return _sinceDate; }
+            set { _sinceDate = value; }
         }
 
         [IgnoreDataMember]
         public DateTime? ToDate
         {
-            get { return (DateTime?)_toDate; }
-            set { _toDate = (LaxDate?)value; }
+            get { return _toDate; }
+            set { _toDate = value; }
         }
 
         [DataMember(Name = "type")]
@@ -49,15 +49,15 @@ namespace Pritenex.Internal
         [DataMember(Name = "sinceDate")]
         private long? SinceDateSerializable
         {
-            get { return (long?)_sinceDate; }
-            set { _sinceDate = (LaxDate?)value; }
+            get { return _sinceDate; }
+            set { _sinceDate = value; }
         }
 
         [DataMember(Name = "toDate")]
         private long? ToDateSerializable
         {
-            get { return (long?)_toDate; }
-            set { _toDate = (LaxDate?)value; }
+            get { return _toDate; }
+            set { _toDate = value; }
         }
 
         private LaxDate? _sinceDate;

@@ -1,14 +1,6 @@
 using System;
 using System.Collections.Generic;
-
 using System.Runtime.Serialization;
-
-
-using System.Net.Http;
-using System.Net.Http.Headers;
-
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 
 namespace Pritenex.Internal
 {
@@ -399,7 +391,7 @@ namespace Pritenex.Internal
         /// UpdateDate and UpdateDateSerializable share this field; only the long? form with Order
         /// 13 is on the wire.
         /// </summary>
-        private LaxDate? _updatedate = null;
+        private LaxDate? _updateDate = null;
 
         [DataMember(Name="promotionId", Order = 0)]
         public long PromotionId { get; set; }
@@ -442,10 +434,10 @@ namespace Pritenex.Internal
 
 
         [IgnoreDataMember]
-        public DateTime? UpdateDate { get { return _updatedate; } set { _updatedate = value; } }
+        public DateTime? UpdateDate { get { return _updateDate; } set { _updateDate = value; } }
 
         [DataMember(Name="updateDate", Order = 13)]
-        private long? UpdateDateSerializable { get { return _updatedate; } set { _updatedate = value; } }
+        private long? UpdateDateSerializable { get { return _updateDate; } set { _updateDate = value; } }
     }
 
     [DataContract]
