@@ -38,14 +38,14 @@ namespace Pritenex
             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + _parameters.AccessToken);
         }
 
-        private static bool IsAccessTokenValid(OAuth2Parameters contactsTokenData)
+        private static bool IsAccessTokenValid(OAuth2Parameters parameters)
         {
-            if (!string.IsNullOrEmpty(contactsTokenData.AccessToken))
+            if (!string.IsNullOrEmpty(parameters.AccessToken))
             {
                 // One-second margin: a token expiring within the next second counts as expired.
                 // TokenExpiry is compared with local time.
                 var time = DateTime.Now.AddSeconds(1);
-                if (contactsTokenData.TokenExpiry > time)
+                if (parameters.TokenExpiry > time)
                 {
                     return true;
                 }

@@ -295,8 +295,8 @@ namespace Pritenex
                         HandlePermanentFailure(e);
                         return;
                 }
-                var e2 = e.InnerException as WebException;
-                if ((e2 == null) || (e2.Status != WebExceptionStatus.NameResolutionFailure))
+                var webException = e.InnerException as WebException;
+                if ((webException == null) || (webException.Status != WebExceptionStatus.NameResolutionFailure))
                 {
                     HandleException(e);
                 }
@@ -328,16 +328,16 @@ namespace Pritenex
                 return null;
             }
 
-            OAuth2Parameters parameter = _settings.OAuth2Params;
+            OAuth2Parameters parameters = _settings.OAuth2Params;
             // A refresh token is required; an expired access token is renewed by the initializer.
-            if ((parameter == null) || string.IsNullOrEmpty(parameter.RefreshToken))
+            if ((parameters == null) || string.IsNullOrEmpty(parameters.RefreshToken))
             {
                 return null;
             }
 
             var initializer = new PeopleServiceService.Initializer()
             {
-                HttpClientInitializer = new ConfigurableHttpClientInitializer(parameter, _authHandler),
+                HttpClientInitializer = new ConfigurableHttpClientInitializer(parameters, _authHandler),
                 ApplicationName = AppName,
             };
             return new PeopleServiceService(initializer);

@@ -1,5 +1,3 @@
-using Pritenex;
-
 using System;
 using System.Collections.Generic;
 
@@ -40,7 +38,7 @@ namespace Pritenex
         }
 
         public ContactsSourceLax(IContactsHandler handler, IContactsSettingsLax settings)
-            : base(handler, 5, LaxDefaultPeriod)
+            : base(handler, DefaultMaxFailures, LaxDefaultPeriod)
         {
             if (settings == null)
             {
