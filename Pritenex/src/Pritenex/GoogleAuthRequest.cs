@@ -97,10 +97,10 @@ namespace Pritenex
 
 			String[] scopes = { Scope };
 			_googleAuthHandler = new GoogleContactsAuthorizationHandler(handler, _clientId, AuthorizationEndpoint, AuthorizationCompleteEndpoint, scopes);
-			// We need to track staus changes.
-			_googleAuthHandler.StatusChanged += ContactsManager_StatusChanged;
+			// We need to track status changes.
+			_googleAuthHandler.StatusChanged += AuthorizationHandler_StatusChanged;
 			// We need to watch for the user authorization
-			_googleAuthHandler.UserAuthorized += ContactsManager_UserAuthorized;
+			_googleAuthHandler.UserAuthorized += AuthorizationHandler_UserAuthorized;
 		}
 
 		~GoogleAuthRequest()
@@ -162,8 +162,8 @@ namespace Pritenex
 			if (!disposing) return;
 			Done();
 			// A sign-in still running no longer reaches this request.
-			_googleAuthHandler.StatusChanged -= ContactsManager_StatusChanged;
-			_googleAuthHandler.UserAuthorized -= ContactsManager_UserAuthorized;
+			_googleAuthHandler.StatusChanged -= AuthorizationHandler_StatusChanged;
+			_googleAuthHandler.UserAuthorized -= AuthorizationHandler_UserAuthorized;
 			lock (_sync)
 			{
 				if (_event != null)
@@ -191,10 +191,10 @@ namespace Pritenex
 			}
 			// Exchange hands the callback to only one caller, so it runs at most once even if
 			// Cancel and completion race.
-			var handler = Interlocked.Exchange(ref _callback, null);
-			if (handler != null)
+			var callback = Interlocked.Exchange(ref _callback, null);
+			if (callback != null)
 			{
-				handler.Invoke(this);
+				callback.Invoke(this);
 			}
 		}
 
@@ -244,12 +244,12 @@ namespace Pritenex
 			_handler.SaveGoogleContactsTokenData(tokenData);
 		}
 
-		private void ContactsManager_StatusChanged(object sender, StatusChangedEventArgs e)
+		private void AuthorizationHandler_StatusChanged(object sender, StatusChangedEventArgs e)
 		{
 
 		}
 
-		private void ContactsManager_UserAuthorized(object sender, AuthorizationChangedEventArgs e)
+		private void AuthorizationHandler_UserAuthorized(object sender, AuthorizationChangedEventArgs e)
 		{
 			// A refusal leaves the request pending until Cancel or Dispose.
 			if (e.Authorized)
