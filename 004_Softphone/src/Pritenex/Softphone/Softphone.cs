@@ -1,10 +1,7 @@
 using Pritenex.Softphone.Internal;
 
 using System;
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using System.Diagnostics.CodeAnalysis;
 
 using System.Runtime.InteropServices;
 namespace Pritenex.Softphone {
@@ -269,134 +266,134 @@ namespace Pritenex.Softphone {
 		/// check and the call cannot cause a NullReferenceException. Every raise and On method
 		/// below follows the same pattern.
 		/// </summary>
-		protected void raise_Reconnect (String value0) {
-			var _event = Reconnect;
-			if (_event != null) {
-				_event (value0);
+		protected void raise_Reconnect (String phoneNumber) {
+			var handler = Reconnect;
+			if (handler != null) {
+				handler (phoneNumber);
 			}
 		}
 		public event CallQualityChangeHandler CallQualityChange;
-		protected void raise_CallQualityChange (Int32 value0, Int32 value1) {
-			var _event = CallQualityChange;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_CallQualityChange (Int32 line, Int32 qualityValue) {
+			var handler = CallQualityChange;
+			if (handler != null) {
+				handler (line, qualityValue);
 			}
 		}
 		public event CallingIdUpdateHandler CallingIdUpdate;
-		protected void raise_CallingIdUpdate (Int32 value0, Int32 value1, String value2, String value3) {
-			var _event = CallingIdUpdate;
-			if (_event != null) {
-				_event (value0, value1, value2, value3);
+		protected void raise_CallingIdUpdate (Int32 line, Int32 phoneId, String number, String name) {
+			var handler = CallingIdUpdate;
+			if (handler != null) {
+				handler (line, phoneId, number, name);
 			}
 		}
 		public event IncomingCallHandler IncomingCall;
-		protected void raise_IncomingCall (Int32 value0, String value1, Int32 value2, String value3, String value4, String value5) {
-			var _event = IncomingCall;
-			if (_event != null) {
-				_event (value0, value1, value2, value3, value4, value5);
+		protected void raise_IncomingCall (Int32 line, String toNumber, Int32 fromPhoneId, String fromNumber, String fromName, String fromDisplayName) {
+			var handler = IncomingCall;
+			if (handler != null) {
+				handler (line, toNumber, fromPhoneId, fromNumber, fromName, fromDisplayName);
 			}
 		}
 		public event LineStatusChangeHandler LineStatusChange;
-		protected void raise_LineStatusChange (Int32 value0, TOK_LineStatus value1) {
-			var _event = LineStatusChange;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_LineStatusChange (Int32 line, TOK_LineStatus statusCode) {
+			var handler = LineStatusChange;
+			if (handler != null) {
+				handler (line, statusCode);
 			}
 		}
 		public event DataUpdateHandler DataUpdate;
-		protected void raise_DataUpdate (String value0, TOK_DataUpdateType value1) {
-			var _event = DataUpdate;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_DataUpdate (String phoneNumber, TOK_DataUpdateType type) {
+			var handler = DataUpdate;
+			if (handler != null) {
+				handler (phoneNumber, type);
 			}
 		}
 		public event PlaceCallFailedHandler PlaceCallFailed;
-		protected void raise_PlaceCallFailed (Int32 value0, TOK_PlaceCallStatus value1) {
-			var _event = PlaceCallFailed;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_PlaceCallFailed (Int32 line, TOK_PlaceCallStatus errorCode) {
+			var handler = PlaceCallFailed;
+			if (handler != null) {
+				handler (line, errorCode);
 			}
 		}
 		public event ServerAddrUpdateHandler ServerAddrUpdate;
-		protected void raise_ServerAddrUpdate (String[] value0) {
-			var _event = ServerAddrUpdate;
-			if (_event != null) {
-				_event (value0);
+		protected void raise_ServerAddrUpdate (String[] addresses) {
+			var handler = ServerAddrUpdate;
+			if (handler != null) {
+				handler (addresses);
 			}
 		}
 		public event StateChangeHandler StateChange;
-		protected void raise_StateChange (TOK_State value0) {
-			var _event = StateChange;
-			if (_event != null) {
-				_event (value0);
+		protected void raise_StateChange (TOK_State stateCode) {
+			var handler = StateChange;
+			if (handler != null) {
+				handler (stateCode);
 			}
 		}
 		public event ForceLogoutHandler ForceLogout;
-		protected void raise_ForceLogout (String value0) {
-			var _event = ForceLogout;
-			if (_event != null) {
-				_event (value0);
+		protected void raise_ForceLogout (String phoneNumber) {
+			var handler = ForceLogout;
+			if (handler != null) {
+				handler (phoneNumber);
 			}
 		}
 		public event IncomingDtmfHandler IncomingDtmf;
-		protected void raise_IncomingDtmf (Int32 value0, [MarshalAs (UnmanagedType.U2)] Char value1) {
-			var _event = IncomingDtmf;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_IncomingDtmf (Int32 line, [MarshalAs (UnmanagedType.U2)] Char dtmfDigit) {
+			var handler = IncomingDtmf;
+			if (handler != null) {
+				handler (line, dtmfDigit);
 			}
 		}
 		public event ConferenceEventHandler ConferenceEvent;
-		protected void raise_ConferenceEvent (Int32 value0, TOK_ConfEvent value1, UInt32 value2) {
-			var _event = ConferenceEvent;
-			if (_event != null) {
-				_event (value0, value1, value2);
+		protected void raise_ConferenceEvent (Int32 line, TOK_ConfEvent confEvent, UInt32 participantId) {
+			var handler = ConferenceEvent;
+			if (handler != null) {
+				handler (line, confEvent, participantId);
 			}
 		}
 		public event MessageUpdateEventHandler SmsMsgDeleted;
-		protected void raise_SmsMsgDeleted (String value0, Int64 value1) {
-			var _event = SmsMsgDeleted;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_SmsMsgDeleted (String phoneNumber, Int64 messageId) {
+			var handler = SmsMsgDeleted;
+			if (handler != null) {
+				handler (phoneNumber, messageId);
 			}
 		}
 		public event MessageUpdateEventHandler SmsMsgRead;
-		protected void raise_SmsMsgRead (String value0, Int64 value1) {
-			var _event = SmsMsgRead;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_SmsMsgRead (String phoneNumber, Int64 messageId) {
+			var handler = SmsMsgRead;
+			if (handler != null) {
+				handler (phoneNumber, messageId);
 			}
 		}
 		public event MessageUpdateEventHandler VmMsgDeleted;
-		protected void raise_VmMsgDeleted (String value0, Int64 value1) {
-			var _event = VmMsgDeleted;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_VmMsgDeleted (String phoneNumber, Int64 messageId) {
+			var handler = VmMsgDeleted;
+			if (handler != null) {
+				handler (phoneNumber, messageId);
 			}
 		}
 		public event MessageUpdateEventHandler VmMsgRead;
-		protected void raise_VmMsgRead (String value0, Int64 value1) {
-			var _event = VmMsgRead;
-			if (_event != null) {
-				_event (value0, value1);
+		protected void raise_VmMsgRead (String phoneNumber, Int64 messageId) {
+			var handler = VmMsgRead;
+			if (handler != null) {
+				handler (phoneNumber, messageId);
 			}
 		}
 
 		protected void OnReconnect (Char* phoneNumber) {
 			// The native string is copied into a managed string before the subscriber check. The
 			// copy is therefore made during the callback, even when nobody is listening.
-			var v0 = new String (phoneNumber);
-			var _event = Reconnect;
-			if (_event != null) {
-				_event (v0);
+			var phoneNumberString = new String (phoneNumber);
+			var handler = Reconnect;
+			if (handler != null) {
+				handler (phoneNumberString);
 			}
 		}
 
 		void ISoftphoneHandler.OnReconnect (Char* phoneNumber) => OnReconnect (phoneNumber);
 
 		protected void OnCallQualityChange (Int32 line, Int32 qualityValue) {
-			var _event = CallQualityChange;
-			if (_event != null) {
-				_event (line, qualityValue);
+			var handler = CallQualityChange;
+			if (handler != null) {
+				handler (line, qualityValue);
 			}
 		}
 
@@ -404,11 +401,11 @@ namespace Pritenex.Softphone {
 
 		protected void OnCallingIdUpdate (Int32 line, Int32 phoneId, Char* number,
 			Char* name) {
-			var v0 = new String (number);
-			var v1 = new String (name);
-			var _event = CallingIdUpdate;
-			if (_event != null) {
-				_event (line, phoneId, v0, v1);
+			var numberString = new String (number);
+			var nameString = new String (name);
+			var handler = CallingIdUpdate;
+			if (handler != null) {
+				handler (line, phoneId, numberString, nameString);
 			}
 		}
 
@@ -417,13 +414,13 @@ namespace Pritenex.Softphone {
 
 		protected void OnIncomingCall (Int32 line, Char* toNumber, Int32 fromPhoneId, Char* fromNumber,
 			Char* fromName, Char* fromDisplayName) {
-			var v0 = new String (toNumber);
-			var v1 = new String (fromNumber);
-			var v2 = new String (fromName);
-			var v3 = new String (fromDisplayName);
-			var _event = IncomingCall;
-			if (_event != null) {
-				_event (line, v0, fromPhoneId, v1, v2, v3);
+			var toNumberString = new String (toNumber);
+			var fromNumberString = new String (fromNumber);
+			var fromNameString = new String (fromName);
+			var fromDisplayNameString = new String (fromDisplayName);
+			var handler = IncomingCall;
+			if (handler != null) {
+				handler (line, toNumberString, fromPhoneId, fromNumberString, fromNameString, fromDisplayNameString);
 			}
 		}
 
@@ -432,11 +429,11 @@ namespace Pritenex.Softphone {
 				fromName, fromDisplayName);
 
 		protected void OnIncomingDtmf (Int32 line, SByte dtmfDigit) {
-			var _event = IncomingDtmf;
-			if (_event != null) {
+			var handler = IncomingDtmf;
+			if (handler != null) {
 				// The narrowing cast sign-extends. ASCII digits, '*' and '#' pass through
 				// unchanged, but a byte above 0x7F arrives negative, so -128 becomes U+FF80.
-				_event (line, (Char)dtmfDigit);
+				handler (line, (Char)dtmfDigit);
 			}
 		}
 
@@ -447,38 +444,38 @@ namespace Pritenex.Softphone {
 		/// matching named member passes through unchanged.
 		/// </summary>
 		private void OnLineStatusChange (Int32 line, global::TOK_LineStatus statusCode) {
-			var _event = LineStatusChange;
-			if (_event != null) {
-				_event (line, (TOK_LineStatus)statusCode);
+			var handler = LineStatusChange;
+			if (handler != null) {
+				handler (line, (TOK_LineStatus)statusCode);
 			}
 		}
 
 		void ISoftphoneHandler.OnLineStatusChange (Int32 line, global::TOK_LineStatus statusCode) => OnLineStatusChange (line, statusCode);
 
 		protected void OnForceLogout (Char* phoneNumber) {
-			var v0 = new String (phoneNumber);
-			var _event = ForceLogout;
-			if (_event != null) {
-				_event (v0);
+			var phoneNumberString = new String (phoneNumber);
+			var handler = ForceLogout;
+			if (handler != null) {
+				handler (phoneNumberString);
 			}
 		}
 
 		void ISoftphoneHandler.OnForceLogout (Char* phoneNumber) => OnForceLogout (phoneNumber);
 
 		private void OnDataUpdate (Char* phoneNumber, global::TOK_DataUpdateType type) {
-			var v0 = new String (phoneNumber);
-			var _event = DataUpdate;
-			if (_event != null) {
-				_event (v0, (TOK_DataUpdateType)type);
+			var phoneNumberString = new String (phoneNumber);
+			var handler = DataUpdate;
+			if (handler != null) {
+				handler (phoneNumberString, (TOK_DataUpdateType)type);
 			}
 		}
 
 		void ISoftphoneHandler.OnDataUpdate (Char* phoneNumber, global::TOK_DataUpdateType type) => OnDataUpdate (phoneNumber, type);
 
 		private void OnPlaceCallFailed (Int32 line, global::TOK_PlaceCallStatus errorCode) {
-			var _event = PlaceCallFailed;
-			if (_event != null) {
-				_event (line, (TOK_PlaceCallStatus)errorCode);
+			var handler = PlaceCallFailed;
+			if (handler != null) {
+				handler (line, (TOK_PlaceCallStatus)errorCode);
 			}
 		}
 
@@ -492,34 +489,32 @@ namespace Pritenex.Softphone {
 		protected void OnServerAddrUpdate (Char** addrList, UInt32 addrCount) {
 			// The array length follows addrCount exactly, so addrList must hold at least that many
 			// entries.
-			var v0 = new String[addrCount];
+			var addresses = new String[addrCount];
 			uint index;
 			for (index = 0; index < addrCount; ++index) {
-				var addrList_index = addrList[index];
-				var v1 = new String (addrList_index);
-				v0[index] = v1;
+				addresses[index] = new String (addrList[index]);
 			}
-			var _event = ServerAddrUpdate;
-			if (_event != null) {
-				_event (v0);
+			var handler = ServerAddrUpdate;
+			if (handler != null) {
+				handler (addresses);
 			}
 		}
 
 		void ISoftphoneHandler.OnServerAddrUpdate (Char** addrList, UInt32 addrCount) => OnServerAddrUpdate (addrList, addrCount);
 
 		private void OnStateChange (global::TOK_State stateCode) {
-			var _event = StateChange;
-			if (_event != null) {
-				_event ((TOK_State)stateCode);
+			var handler = StateChange;
+			if (handler != null) {
+				handler ((TOK_State)stateCode);
 			}
 		}
 
 		void ISoftphoneHandler.OnStateChange (global::TOK_State stateCode) => OnStateChange (stateCode);
 
 		private void OnConferenceEvent (Int32 line, global::TOK_ConfEvent confEvent, UInt32 participantId) {
-			var _event = ConferenceEvent;
-			if (_event != null) {
-				_event (line, (TOK_ConfEvent)confEvent, participantId);
+			var handler = ConferenceEvent;
+			if (handler != null) {
+				handler (line, (TOK_ConfEvent)confEvent, participantId);
 			}
 		}
 
@@ -530,40 +525,40 @@ namespace Pritenex.Softphone {
 		/// its value never changes.
 		/// </summary>
 		protected void OnSmsMsgDeleted (Char* phoneNumber, Int32 messageId) {
-			var v0 = new String (phoneNumber);
-			var _event = SmsMsgDeleted;
-			if (_event != null) {
-				_event (v0, messageId);
+			var phoneNumberString = new String (phoneNumber);
+			var handler = SmsMsgDeleted;
+			if (handler != null) {
+				handler (phoneNumberString, messageId);
 			}
 		}
 
 		void ISoftphoneHandler.OnSmsMsgDeleted (Char* phoneNumber, Int32 messageId) => OnSmsMsgDeleted (phoneNumber, messageId);
 
 		protected void OnSmsMsgRead (Char* phoneNumber, Int32 messageId) {
-			var v0 = new String (phoneNumber);
-			var _event = SmsMsgRead;
-			if (_event != null) {
-				_event (v0, messageId);
+			var phoneNumberString = new String (phoneNumber);
+			var handler = SmsMsgRead;
+			if (handler != null) {
+				handler (phoneNumberString, messageId);
 			}
 		}
 
 		void ISoftphoneHandler.OnSmsMsgRead (Char* phoneNumber, Int32 messageId) => OnSmsMsgRead (phoneNumber, messageId);
 
 		protected void OnVmMsgDeleted (Char* phoneNumber, Int32 messageId) {
-			var v0 = new String (phoneNumber);
-			var _event = VmMsgDeleted;
-			if (_event != null) {
-				_event (v0, messageId);
+			var phoneNumberString = new String (phoneNumber);
+			var handler = VmMsgDeleted;
+			if (handler != null) {
+				handler (phoneNumberString, messageId);
 			}
 		}
 
 		void ISoftphoneHandler.OnVmMsgDeleted (Char* phoneNumber, Int32 messageId) => OnVmMsgDeleted (phoneNumber, messageId);
 
 		protected void OnVmMsgRead (Char* phoneNumber, Int32 messageId) {
-			var v0 = new String (phoneNumber);
-			var _event = VmMsgRead;
-			if (_event != null) {
-				_event (v0, messageId);
+			var phoneNumberString = new String (phoneNumber);
+			var handler = VmMsgRead;
+			if (handler != null) {
+				handler (phoneNumberString, messageId);
 			}
 		}
 

@@ -10,8 +10,7 @@ namespace Pritenex.Softphone.Internal
         public ScopedString(string value)
         {
             // A null value gives IntPtr.Zero, so pointers from this holder are then null.
-            var p = Marshal.StringToHGlobalUni(value);
-            this.ptr = p;
+            this.ptr = Marshal.StringToHGlobalUni(value);
         }
 
         ~ScopedString()
