@@ -467,83 +467,83 @@ internal partial class Module1
     {
         // The managed handler's GCHandle sits 16 bytes into the native object, so this offset must
         // match the native layout.
-        GetHandler((ao*)((nint)t + 16)).OnReconnect(phoneNumber);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnReconnect(phoneNumber);
     }
 
     internal unsafe static void SoftphoneImplOnCallQualityChange(Pritenex.Softphone.Internal.SoftphoneImpl* t, int line, int qualityValue)
     {
-        GetHandler((ao*)((nint)t + 16)).OnCallQualityChange(line, qualityValue);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnCallQualityChange(line, qualityValue);
     }
 
     internal unsafe static void SoftphoneImplOnCallingIdUpdate(Pritenex.Softphone.Internal.SoftphoneImpl* t, int line, int phoneId, char* number, char* name)
     {
-        GetHandler((ao*)((nint)t + 16)).OnCallingIdUpdate(line, phoneId, number, name);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnCallingIdUpdate(line, phoneId, number, name);
     }
 
     internal unsafe static void SoftphoneImplOnIncomingCall(Pritenex.Softphone.Internal.SoftphoneImpl* t, int line, char* toNumber, int fromPhoneId, char* fromNumber, char* fromName, char* fromDisplayName)
     {
-        GetHandler((ao*)((nint)t + 16)).OnIncomingCall(line, toNumber, fromPhoneId, fromNumber, fromName, fromDisplayName);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnIncomingCall(line, toNumber, fromPhoneId, fromNumber, fromName, fromDisplayName);
     }
 
     internal unsafe static void SoftphoneImplOnIncomingDtmf(Pritenex.Softphone.Internal.SoftphoneImpl* t, int line, sbyte dtmfDigit)
     {
-        GetHandler((ao*)((nint)t + 16)).OnIncomingDtmf(line, dtmfDigit);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnIncomingDtmf(line, dtmfDigit);
     }
 
     internal unsafe static void SoftphoneImplOnLineStatusChange(Pritenex.Softphone.Internal.SoftphoneImpl* t, int line, TOK_LineStatus statusCode)
     {
-        GetHandler((ao*)((nint)t + 16)).OnLineStatusChange(line, statusCode);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnLineStatusChange(line, statusCode);
     }
 
     internal unsafe static void SoftphoneImplOnForceLogout(Pritenex.Softphone.Internal.SoftphoneImpl* t, char* phoneNumber)
     {
-        GetHandler((ao*)((nint)t + 16)).OnForceLogout(phoneNumber);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnForceLogout(phoneNumber);
     }
 
     internal unsafe static void SoftphoneImplOnDataUpdate(Pritenex.Softphone.Internal.SoftphoneImpl* t, char* phoneNumber, TOK_DataUpdateType type)
     {
-        GetHandler((ao*)((nint)t + 16)).OnDataUpdate(phoneNumber, type);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnDataUpdate(phoneNumber, type);
     }
 
     internal unsafe static void SoftphoneImplOnPlaceCallFailed(Pritenex.Softphone.Internal.SoftphoneImpl* t, int line, TOK_PlaceCallStatus errorCode)
     {
-        GetHandler((ao*)((nint)t + 16)).OnPlaceCallFailed(line, errorCode);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnPlaceCallFailed(line, errorCode);
     }
 
     internal unsafe static void SoftphoneImplOnServerAddrUpdate(Pritenex.Softphone.Internal.SoftphoneImpl* t, char** addrList, uint addrCount)
     {
-        GetHandler((ao*)((nint)t + 16)).OnServerAddrUpdate(addrList, addrCount);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnServerAddrUpdate(addrList, addrCount);
     }
 
     internal unsafe static void SoftphoneImplOnStateChange(Pritenex.Softphone.Internal.SoftphoneImpl* t, TOK_State stateCode)
     {
-        GetHandler((ao*)((nint)t + 16)).OnStateChange(stateCode);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnStateChange(stateCode);
     }
 
     internal unsafe static void SoftphoneImplOnConferenceEvent(Pritenex.Softphone.Internal.SoftphoneImpl* t, int line, TOK_ConfEvent confEvent, uint participantId)
     {
-        GetHandler((ao*)((nint)t + 16)).OnConferenceEvent(line, confEvent, participantId);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnConferenceEvent(line, confEvent, participantId);
     }
 
     internal unsafe static void SoftphoneImplOnSmsMsgDeleted(Pritenex.Softphone.Internal.SoftphoneImpl* t, char* phoneNumber, ulong messageId)
     {
         // The 64-bit message id is cut down to int, so ids above int.MaxValue arrive changed.
-        GetHandler((ao*)((nint)t + 16)).OnSmsMsgDeleted(phoneNumber, (int)messageId);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnSmsMsgDeleted(phoneNumber, (int)messageId);
     }
 
     internal unsafe static void SoftphoneImplOnSmsMsgRead(Pritenex.Softphone.Internal.SoftphoneImpl* t, char* phoneNumber, ulong messageId)
     {
-        GetHandler((ao*)((nint)t + 16)).OnSmsMsgRead(phoneNumber, (int)messageId);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnSmsMsgRead(phoneNumber, (int)messageId);
     }
 
     internal unsafe static void SoftphoneImplOnVmMsgDeleted(Pritenex.Softphone.Internal.SoftphoneImpl* t, char* phoneNumber, ulong messageId)
     {
-        GetHandler((ao*)((nint)t + 16)).OnVmMsgDeleted(phoneNumber, (int)messageId);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnVmMsgDeleted(phoneNumber, (int)messageId);
     }
 
     internal unsafe static void SoftphoneImplOnVmMsgRead(Pritenex.Softphone.Internal.SoftphoneImpl* t, char* phoneNumber, ulong messageId)
     {
-        GetHandler((ao*)((nint)t + 16)).OnVmMsgRead(phoneNumber, (int)messageId);
+        GetHandler((HandlerHandle*)((nint)t + 16)).OnVmMsgRead(phoneNumber, (int)messageId);
     }
 
     internal static void InitializeWavAudio()
@@ -551,7 +551,7 @@ internal partial class Module1
         // These calls have no effect once native code reports that it is already initialized.
         if (!IsNativeInitialized())
         {
-            lt();
+            InitWaveAudioNative();
         }
     }
 
@@ -559,7 +559,7 @@ internal partial class Module1
     {
         if (!IsNativeInitialized())
         {
-            lt(waveIn, waveOut);
+            InitWaveAudioNative(waveIn, waveOut);
         }
     }
 
@@ -567,12 +567,12 @@ internal partial class Module1
     {
         if (!IsNativeInitialized())
         {
-            lt(mixerIn, mixerOut, waveIn, waveOut);
+            InitWaveAudioNative(mixerIn, mixerOut, waveIn, waveOut);
         }
     }
 
     [SecuritySafeCritical]
-    internal unsafe static Pritenex.Softphone.Internal.ISoftphoneHandler GetHandler(ao* t)
+    internal unsafe static Pritenex.Softphone.Internal.ISoftphoneHandler GetHandler(HandlerHandle* t)
     {
         // The holder stores a 32-bit GCHandle value, which keeps the handler object alive and
         // reachable from native memory. It stays valid only until FreeHandler runs.
@@ -583,7 +583,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void FreeHandler(ao* t)
+    internal unsafe static void FreeHandler(HandlerHandle* t)
     {
         IntPtr intPtr = new IntPtr(*(int*)t);
         GCHandle handle = (GCHandle)intPtr;
@@ -593,7 +593,7 @@ internal partial class Module1
         *(int*)t = 0;
     }
 
-    internal unsafe static ao* AllocHandler(ao* holder, Pritenex.Softphone.Internal.ISoftphoneHandler handler)
+    internal unsafe static HandlerHandle* AllocHandler(HandlerHandle* holder, Pritenex.Softphone.Internal.ISoftphoneHandler handler)
     {
         // A normal (non-pinned) handle is enough because the handler is only reached through the
         // handle, never by address.
@@ -1064,7 +1064,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal unsafe static void InitializeDefaultDomain(LanguageSupport* t)
     {
-        SetHandleString((gr*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetHandleString((StringHandle*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         qu();
     }
 
@@ -1072,7 +1072,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static void InitializeUninitializer(LanguageSupport* t)
     {
-        SetHandleString((gr*)t, "The C++ module failed to load during registration for the unload events.\n");
+        SetHandleString((StringHandle*)t, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(DomainUnload));
     }
 
@@ -1112,7 +1112,7 @@ internal partial class Module1
             // The counter is decremented before the exit callbacks run, so the last domain out
             // also runs rl afterwards. The unloadStarted exchange makes sure this happens only
             // once per domain.
-            bool flag = Interlocked.Decrement(ref kp) == 0;
+            bool flag = Interlocked.Decrement(ref initializedDomainCount) == 0;
             RunAppExitCallback();
             if (flag)
             {
@@ -1130,7 +1130,7 @@ internal partial class Module1
         {
             // Same sequence as DomainUnload. Any exception during cleanup is reported together
             // with the exception that caused the load failure.
-            bool flag = Interlocked.Decrement(ref kp) == 0;
+            bool flag = Interlocked.Decrement(ref initializedDomainCount) == 0;
             RunAppExitCallback();
             if (flag)
             {
@@ -1150,14 +1150,14 @@ internal partial class Module1
     [SecurityCritical]
     internal unsafe static LanguageSupport* ConstructLanguageSupport(LanguageSupport* t)
     {
-        AllocHandleString((gr*)t);
+        AllocHandleString((StringHandle*)t);
         return t;
     }
 
     [SecurityCritical]
     internal unsafe static void DestroyLanguageSupport(LanguageSupport* t)
     {
-        FreeHandleString((gr*)t);
+        FreeHandleString((StringHandle*)t);
     }
 
     [SecurityCritical]
@@ -1171,27 +1171,27 @@ internal partial class Module1
         {
             // The handle string names the current stage. A failure message is taken from it, so
             // each stage overwrites it before doing its work.
-            SetHandleString((gr*)t, "The C++ module failed to load.\n");
+            SetHandleString((StringHandle*)t, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref kp);
+                Interlocked.Increment(ref initializedDomainCount);
                 decrementRequired = true;
             }
             ri(t);
         }
         catch (Exception innerException)
         {
-            // Cleanup runs only if kp was actually incremented. The original exception is rethrown
-            // wrapped in a ModuleLoadException either way.
+            // Cleanup runs only if initializedDomainCount was actually incremented. The original
+            // exception is rethrown wrapped in a ModuleLoadException either way.
             if (decrementRequired)
             {
                 Cleanup(t, innerException);
             }
-            ThrowModuleLoadException(GetHandleString((gr*)t), innerException);
+            ThrowModuleLoadException(GetHandleString((StringHandle*)t), innerException);
         }
         catch
         {
@@ -1199,12 +1199,12 @@ internal partial class Module1
             {
                 Cleanup(t, null);
             }
-            ThrowModuleLoadException(GetHandleString((gr*)t), null);
+            ThrowModuleLoadException(GetHandleString((StringHandle*)t), null);
         }
     }
 
     [SecuritySafeCritical]
-    internal unsafe static string GetHandleString(gr* t)
+    internal unsafe static string GetHandleString(StringHandle* t)
     {
         IntPtr intPtr = new IntPtr(*(int*)t);
         GCHandle handle = (GCHandle)intPtr;
@@ -1213,7 +1213,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal unsafe static gr* SetHandleString(gr* t, string p)
+    internal unsafe static StringHandle* SetHandleString(StringHandle* t, string p)
     {
         IntPtr intPtr = new IntPtr(*(int*)t);
         GCHandle handle = (GCHandle)intPtr;
@@ -1223,7 +1223,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void FreeHandleString(gr* t)
+    internal unsafe static void FreeHandleString(StringHandle* t)
     {
         IntPtr intPtr = new IntPtr(*(int*)t);
         GCHandle handle = (GCHandle)intPtr;
@@ -1233,7 +1233,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal unsafe static gr* AllocHandleString(gr* t)
+    internal unsafe static StringHandle* AllocHandleString(StringHandle* t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(null);
         *(int*)t = (int)value;
@@ -1259,9 +1259,9 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static void SetLockObject(object value)
     {
-        // The old handle value is dropped before ry stores the new object.
+        // The old handle value is dropped before StoreLockObject stores the new object.
         lockObjectHandle = null;
-        ry(value);
+        StoreLockObject(value);
     }
 
     [SecurityCritical]
@@ -1269,7 +1269,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool LockExists()
     {
-        return rz() != null;
+        return GetLockObject() != null;
     }
 
     [SecurityCritical]
@@ -1277,7 +1277,7 @@ internal partial class Module1
     internal static void AddLockReference()
     {
         // The first reference creates the lock object and resets the count; each caller must pair
-        // InitializeLock with ReleaseLock, and the last release runs sa.
+        // InitializeLock with ReleaseLock, and the last release runs FreeLockObject.
         if (!LockExists())
         {
             SetLockObject(new object());
@@ -1293,7 +1293,7 @@ internal partial class Module1
         lockReferenceCount--;
         if (lockReferenceCount == 0)
         {
-            sa();
+            FreeLockObject();
         }
     }
 
@@ -1301,14 +1301,14 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void EnterLock()
     {
-        Monitor.Enter(rz());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void ExitLock()
     {
-        Monitor.Exit(rz());
+        Monitor.Exit(GetLockObject());
     }
 
     [DebuggerStepThrough]
@@ -1439,9 +1439,9 @@ internal partial class Module1
             // The list starts with 128 bytes, which is room for 32 four-byte entries, matching the
             // size of 32. The bounds are stored encoded.
             IntPtr intPtr = Marshal.AllocHGlobal(128);
-            lf = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-            lj = lf;
-            lg = 32u;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
         return result;
