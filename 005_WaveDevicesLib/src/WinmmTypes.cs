@@ -1,5 +1,5 @@
 /// <summary>
-/// The winmm structures that Module1's declarations pass, in winmm's layout.
+/// The winmm structures that NativeMethods' declarations pass, in winmm's layout.
 /// </summary>
 public unsafe struct tagWAVEINCAPSW
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using System.Security.AccessControl;
 
 namespace WaveDevicesLib
 {
@@ -103,7 +102,7 @@ namespace WaveDevicesLib
                 return null;
             }
 
-            char* buffer = (char*)Module1.malloc(size);
+            char* buffer = (char*)NativeMethods.malloc(size);
             if (buffer == null)
             {
                 return null;
@@ -115,7 +114,7 @@ namespace WaveDevicesLib
             }
             finally
             {
-                Module1.free(buffer);
+                NativeMethods.free(buffer);
             }
         }
 

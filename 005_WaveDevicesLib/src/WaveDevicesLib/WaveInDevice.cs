@@ -21,14 +21,14 @@ namespace WaveDevicesLib
         /// </summary>
         public static int GetCount()
         {
-            return (int)Module1.waveInGetNumDevs();
+            return (int)NativeMethods.waveInGetNumDevs();
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool GetDevCaps(int deviceId)
         {
             tagWAVEINCAPSW caps;
-            uint result = Module1.waveInGetDevCapsW((uint)deviceId, &caps, (uint)sizeof(tagWAVEINCAPSW));
+            uint result = NativeMethods.waveInGetDevCapsW((uint)deviceId, &caps, (uint)sizeof(tagWAVEINCAPSW));
             GC.KeepAlive(this);
             if (result != 0)
             {
@@ -43,7 +43,7 @@ namespace WaveDevicesLib
         protected override unsafe bool MessageFunctionSize(int deviceId, uint msg, uint* size)
         {
             // The size pointer is passed as a pointer-sized message parameter.
-            uint result = Module1.waveInMessage((HWAVEIN__*)deviceId, msg, (nuint)size, 0);
+            uint result = NativeMethods.waveInMessage((HWAVEIN__*)deviceId, msg, (nuint)size, 0);
             // Keeps this instance reachable until the native call returns.
             GC.KeepAlive(this);
             return result == 0;
@@ -53,7 +53,7 @@ namespace WaveDevicesLib
         protected override unsafe bool MessageFunctionString(int deviceId, uint msg, char* buffer, uint size)
         {
             // The buffer address is pointer-sized, like the size pointer above.
-            uint result = Module1.waveInMessage((HWAVEIN__*)deviceId, msg, (nuint)buffer, size);
+            uint result = NativeMethods.waveInMessage((HWAVEIN__*)deviceId, msg, (nuint)buffer, size);
             GC.KeepAlive(this);
             return result == 0;
         }

@@ -16,7 +16,7 @@ namespace WaveDevicesLib
 
         public static int GetCount()
         {
-            return (int)Module1.waveOutGetNumDevs();
+            return (int)NativeMethods.waveOutGetNumDevs();
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace WaveDevicesLib
         protected override unsafe bool GetDevCaps(int deviceId)
         {
             tagWAVEOUTCAPSW caps;
-            uint result = Module1.waveOutGetDevCapsW((uint)deviceId, &caps, (uint)sizeof(tagWAVEOUTCAPSW));
+            uint result = NativeMethods.waveOutGetDevCapsW((uint)deviceId, &caps, (uint)sizeof(tagWAVEOUTCAPSW));
             GC.KeepAlive(this);
             if (result != 0)
             {
@@ -42,7 +42,7 @@ namespace WaveDevicesLib
         protected override unsafe bool MessageFunctionSize(int deviceId, uint msg, uint* size)
         {
             // The size pointer goes as a pointer-sized message parameter.
-            uint result = Module1.waveOutMessage((HWAVEOUT__*)deviceId, msg, (nuint)size, 0);
+            uint result = NativeMethods.waveOutMessage((HWAVEOUT__*)deviceId, msg, (nuint)size, 0);
             GC.KeepAlive(this);
             return result == 0;
         }
@@ -51,7 +51,7 @@ namespace WaveDevicesLib
         protected override unsafe bool MessageFunctionString(int deviceId, uint msg, char* buffer, uint size)
         {
             // The buffer address goes as the first parameter and its byte size as the second.
-            uint result = Module1.waveOutMessage((HWAVEOUT__*)deviceId, msg, (nuint)buffer, size);
+            uint result = NativeMethods.waveOutMessage((HWAVEOUT__*)deviceId, msg, (nuint)buffer, size);
             GC.KeepAlive(this);
             return result == 0;
         }

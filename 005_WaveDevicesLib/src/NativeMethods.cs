@@ -6,7 +6,7 @@ using System.Security;
 /// P/Invoke declarations for the C runtime heap and the winmm wave device functions; every entry
 /// point returns an MMRESULT where zero means success.
 /// </summary>
-internal class  Module1
+internal class NativeMethods
 {
     /// <summary>
     /// Releases a block from malloc in the same C runtime; a pointer from any other allocator must
@@ -14,7 +14,7 @@ internal class  Module1
     /// </summary>
     [DllImport("msvcrt.dll", EntryPoint = "free", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void free(void* p0);
+    internal static extern unsafe void free(void* block);
 
     /// <summary>
     /// Returns null when the allocation fails, so callers must check before writing through the
@@ -22,7 +22,7 @@ internal class  Module1
     /// </summary>
     [DllImport("msvcrt.dll", EntryPoint = "malloc", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* malloc(uint p0);
+    internal static extern unsafe void* malloc(uint size);
 
     /// <summary>
     /// The first argument may be a device index cast to a handle, which lets driver messages be
@@ -30,7 +30,7 @@ internal class  Module1
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveInMessage", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint waveInMessage(HWAVEIN__* p0, uint p1, nuint p2, nuint p3);
+    internal static extern unsafe uint waveInMessage(HWAVEIN__* device, uint message, nuint param1, nuint param2);
 
     /// <summary>
     /// The last argument is the size of the caps structure in bytes, so a mismatched struct layout
@@ -38,7 +38,7 @@ internal class  Module1
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveInGetDevCapsW", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint waveInGetDevCapsW(uint p0, tagWAVEINCAPSW* p1, uint p2);
+    internal static extern unsafe uint waveInGetDevCapsW(uint deviceId, tagWAVEINCAPSW* caps, uint capsSize);
 
     /// <summary>
     /// Valid input device indexes run from zero to this count minus one; zero means no input
@@ -53,11 +53,11 @@ internal class  Module1
     /// </summary>
     [DllImport("winmm.dll", EntryPoint = "waveOutMessage", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint waveOutMessage(HWAVEOUT__* p0, uint p1, nuint p2, nuint p3);
+    internal static extern unsafe uint waveOutMessage(HWAVEOUT__* device, uint message, nuint param1, nuint param2);
 
     [DllImport("winmm.dll", EntryPoint = "waveOutGetDevCapsW", ExactSpelling = false, CharSet = CharSet.Unicode, SetLastError = true, PreserveSig = true, CallingConvention = CallingConvention.StdCall)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint waveOutGetDevCapsW(uint p0, tagWAVEOUTCAPSW* p1, uint p2);
+    internal static extern unsafe uint waveOutGetDevCapsW(uint deviceId, tagWAVEOUTCAPSW* caps, uint capsSize);
 
     /// <summary>
     /// Valid output device indexes run from zero to this count minus one.
